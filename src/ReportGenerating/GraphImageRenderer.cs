@@ -5,7 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.Versioning;
-using TorvaDor.Globe;
+using static TorvaDor.Globe;
 using ScottPlot;
 using ScottPlot.Panels;
 using ScottPlot.TickGenerators;

@@ -1,5 +1,5 @@
 using ReportsTemplatesWorks;
-using ReportsTemplatesWorks.Settings;
+using static ReportsTemplatesWorks.Settings;
 using SpreadsheetWorks;
 using System;
 using System.Collections.Generic;

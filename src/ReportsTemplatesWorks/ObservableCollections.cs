@@ -1,11 +1,10 @@
-using GlobeDevice;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
 using System.Linq;
 using System.Reflection;
-using Validation;
+using static ReportsTemplatesWorks.Validation;
 
 namespace ReportsTemplatesWorks
 {

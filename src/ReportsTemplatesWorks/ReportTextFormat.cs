@@ -1,4 +1,3 @@
-using GlobeDevice;
 using System;
 using System.Globalization;
 

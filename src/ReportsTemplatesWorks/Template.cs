@@ -76,6 +76,14 @@ namespace ReportsTemplatesWorks
         }
 
         /**************** STATIC FUNCTIONS *********************/
+        /// <summary>
+        /// Registers the code-page encodings, which .NET does not provide by default, when the
+        /// assembly loads: every template, measurement and log file in Windows-1251 is read or
+        /// written after it, whatever opens first.
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void RegisterCodePages() => System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+
         public static Template LoadFromFile(string path)
         {
             Template template = new Template();

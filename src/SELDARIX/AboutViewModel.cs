@@ -1,5 +1,4 @@
 using Avalonia.Platform.Storage;
-using CustomControlLibraries;
 using System;
 using System.Diagnostics;
 using System.Threading.Tasks;

@@ -436,7 +436,7 @@ namespace SELDARIX
             Template tmp;
             try
             {
-                tmp = Template.LoadFromFile(filePath);
+                tmp = ReportsTemplatesWorks.Template.LoadFromFile(filePath);
             }
             catch (Exception ex)
             {

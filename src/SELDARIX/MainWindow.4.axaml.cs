@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Data.Converters;
@@ -13,13 +14,26 @@ public partial class MainWindow : Window
     /// Шаблон ячейки с подсветкой значения вне диапазона
     /// </summary>
     private FuncDataTemplate<object> FirstRangeCellTemplate =>
-        new((_, _) => BuildRangeCell("OutOfRangeToRed", "Text"));
+        new((_, _) => BuildRangeCell("IsMeasuredOutOfRange", "MeasuredValue"));
 
     /// <summary>
     /// Шаблон ячейки с подсветкой значения вне диапазона
     /// </summary>
     private FuncDataTemplate<object> SecondRangeCellTemplate =>
-        new((_, _) => BuildRangeCell("OutOfRangeToRed", "Text"));
+        new((_, _) => BuildRangeCell("IsMeasuredOutOfRange", "MeasuredValue"));
+
+    /// <summary>
+    /// The last ("Значение") column of the amplitude grids gets the first template, that of the
+    /// frequency-response grids the second; set before the grids build their rows.
+    /// </summary>
+    protected override void OnApplyTemplate(TemplateAppliedEventArgs e)
+    {
+        base.OnApplyTemplate(e);
+        foreach (var grid in new[] { DataGridViewAmpl, DataGridViewAmplY, DataGridViewAmplZ })
+            ((DataGridTemplateColumn)grid.Columns[^1]).CellTemplate = FirstRangeCellTemplate;
+        foreach (var grid in new[] { DataGridViewGFC, DataGridViewGFCY, DataGridViewGFCZ })
+            ((DataGridTemplateColumn)grid.Columns[^1]).CellTemplate = SecondRangeCellTemplate;
+    }
 
     /// <summary>
     /// Background, text colour and weight all read the same range path, so the three always agree

@@ -19,7 +19,7 @@ using System.Diagnostics;
 using Avalonia.Platform;
 using Avalonia.Layout;
 using HidApi;
-using static SELDARIX.ReportsTemplatesWorks;
+using ReportsTemplatesWorks;
 using System.Text.Json;
 using System.Xml.Serialization;
 
@@ -53,31 +53,24 @@ namespace SELDARIX
         {
             InitializeComponent();
             Title = "SELDARIX v." + AppInfo.GetCurrentVersionAsString();
-            // Registers the code-page encodings, which .NET 8 does not provide by default. Any
-            // later reading or writing of measurement or template files in a legacy code page
-            // depends on this running first.
-            Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
 
             _updateService = new UpdateService(
-                updatesFolderName: "SELDARIX",
+                softwareName: "SELDARIX",
                 lastUpdatesCheckDateStamp: TorvaDor.Globe.ReportSettings.LastUpdatesCheckDateStamp,
                 lastUpdatesCheckVersionString: TorvaDor.Globe.ReportSettings.LastUpdatesCheckVersionString,
-                checkForUpdatesOn: TorvaDor.Globe.ReportSettings.AutomaticUpdatesCheckEnabled == true,
-                allowMessageWindow: true,
-                messageWindowService: MessageDialogService,
-                UpdateDateStampSetterAsync: null,
-                UpdateVersionStringSetterAsync: null,
-                UpdateAutomaticCheckingFlagSetterAsync: null,
-                changesListLink: "https://vendor.example/changelog",
-                changesListLinkText: "Список изменений",
-                customNoticeAndQuestionShower: async remoteVersionInfo =>
+                automaticUpdatesCheckEnabled: TorvaDor.Globe.ReportSettings.AutomaticUpdatesCheckEnabled == true,
+                showMessageBoxIsNewVersionJustFound: true,
+                messageDialogService: MessageDialogService,
+                changelogLink: "https://vendor.example/changelog",
+                changelogLinkText: "Список изменений",
+                showUpdateFoundDialogAsync: async remoteVersionInfo =>
                 {
                     var vm = new UpdateFoundViewModel(
-                        noticeTitle: $"Доступна новая версия приложения v{remoteVersionInfo.VersionString}",
-                        changesListLink: "https://vendor.example/changelog",
-                        changesListLinkText: "Список изменений",
-                        question: "Запустить обновление? (приложение будет закрыто)",
-                        questionTitle: "Информация");
+                        line1Text: $"Доступна новая версия приложения v{remoteVersionInfo.VersionString}",
+                        changelogLink: "https://vendor.example/changelog",
+                        changelogLinkText: "Список изменений",
+                        line2Text: "Запустить обновление? (приложение будет закрыто)",
+                        title: "Информация");
 
                     var window = new UpdateFoundWindow(vm);
                     await window.ShowDialog(this);
@@ -86,8 +79,8 @@ namespace SELDARIX
             _updateService.ProgressChangedEvent += UpdateService_ProgressChangedEvent;
 
             _viewModel = new MainWindowViewModel(
-                getStorageProvider: () => StorageProvider,
-                owner: this,
+                storageProviderGetter: () => StorageProvider,
+                parentWindow: this,
                 messageDialogService: MessageDialogService,
                 fileDialogService: FileDialogService,
                 updateService: _updateService);

@@ -11,7 +11,6 @@ using ReportGenerating;
 using ReportsTemplatesWorks;
 using static ReportsTemplatesWorks.Settings;
 using SpreadsheetWorks;
-using TemplateWorks;
 using System.Diagnostics;
 
 namespace SELDARIX;
@@ -474,7 +473,6 @@ public class MainWindowViewModel : MainWindowWM
             fileDialogService: null,
             isFullMode: isFullMode,
             standReadenParams: standReadenParams,
-            appBaseDirectory: null,
             headerImageFilePath: StorageWorks.HeaderImageFilePath,
             updateService: _updateService,
             recentValuesStore: RecentValuesStore,
@@ -667,7 +665,6 @@ public class MainWindowViewModel : MainWindowWM
             fileDialogService: null,
             isFullMode: true,
             standReadenParams: args.StandReadenParams,
-            appBaseDirectory: null,
             headerImageFilePath: StorageWorks.HeaderImageFilePath,
             updateService: _updateService,
             recentValuesStore: RecentValuesStore,
@@ -1036,7 +1033,7 @@ public class MainWindowViewModel : MainWindowWM
         }
 
         ProtocolDebugString? protocolDebugString = ((report != null) ? new ProtocolDebugString(report.IsReportGeneratorIsArm, report.MeasureFileGeneratorVersion, report.MeasureFileStandVersion, StorageWorks.GetCurrentVersionAsString(), isUsingOpenOffice) : null);
-        ProtocolSettings settings = ProtocolSettings.GetFrom(Globe.ReportSettings, tmpVarFor420CurrentAtZeroAmpl, protocolDebugString, isUsingOpenOffice, isNeedOrganizationSigns: false);
+        ProtocolSettings settings = ProtocolSettings.GetFrom(Globe.ReportSettings, tmpVarFor420CurrentAtZeroAmpl, protocolDebugString, isUsingOpenOffice, isUsingSpecialProtocol: false);
         if (report != null)
         {
             settings.VerificationDocument = ((!string.IsNullOrEmpty(report.Parameters.VerificationDocument)) ? report.Parameters.VerificationDocument : "-");

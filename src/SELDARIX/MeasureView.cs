@@ -22,6 +22,7 @@ public class MeasureView : ViewModelBase
     public double MinusNonLine => _measure.MinusNonLine;
     public double PlusNonLine => _measure.PlusNonLine;
     public double Tolerance => _measure.Tolerance;    
+    public bool IsBasePoint { get => Tolerance == 1; set => _measure.Tolerance = value ? 1 : 0; }
     public double Fixed => _measure.Fixed;
     public double Measured => _measure.Measured;
     public double SideAmpl => _measure.SideAmpl;

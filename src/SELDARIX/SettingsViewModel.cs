@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using Avalonia.Platform.Storage;
 using ReportGenerating;
 using TorvaDor;
-using EllaNia;
 
 namespace SELDARIX
 {
@@ -534,7 +533,7 @@ namespace SELDARIX
                 storageProvider,
                 "Выберите изображение заголовка",
                 allowMultiple: false,
-                fileTypes: new[]
+                fileTypeFilter: new[]
                 {
                     new FilePickerFileType("Изображения")
                     {

@@ -1,10 +1,6 @@
-using LabelExcelFileWork;
 using System.ComponentModel;
 using ReportsTemplatesWorks;
-using UsefullThings.WinFormsUtils;
-using static ReportsTemplatesWorks.TemplateLabel;
 using static System.Math;
-using static UsefullThings.FileWorks;
 using System.Globalization;
 
 namespace SELDARIX;

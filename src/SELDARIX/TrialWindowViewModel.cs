@@ -47,7 +47,7 @@ namespace SELDARIX
             _countdownTimer.Tick += CountdownTimer_Tick;
 
             ApplyRandomNowCommand = new RelayCommand(
-                onExecute: async () => await ApplyRandomFrequencyAsync(),
+                execute: async () => await ApplyRandomFrequencyAsync(),
                 canExecute: () => IsSignalControlsEnabled && IsFreqRangeValid);
 
             PropertyChanged += OnPropertyChangedForTimer;

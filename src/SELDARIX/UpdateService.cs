@@ -190,7 +190,7 @@ public class UpdateService
             {
                 response.EnsureSuccessStatusCode();
 
-                using (Stream fs = _fileSystemService.OpenWrite(localPath, overwrite: false))
+                using (Stream fs = _fileSystemService.OpenWrite(localPath, append: false))
                 using (Stream stream = await response.Content.ReadAsStreamAsync(cancellationToken))
                 {
                     byte[] buffer = new byte[81920];

@@ -51,6 +51,10 @@ namespace SpreadsheetWorks.ExcelReportGenerating
 		/// Colour 0 with a thin weight.
 		/// </summary>
 		private BorderLine _defaultBorderLine = new BorderLine(0, CellBorderWeight.THIN);
+		/// <summary>
+		/// Пропущенный необязательный параметр COM-вызовов Excel
+		/// </summary>
+		private readonly object missing = Type.Missing;
 		
 		/// <summary>
 		/// Конструктор
@@ -326,6 +330,53 @@ namespace SpreadsheetWorks.ExcelReportGenerating
 		public void SetColWidth(int colIndex, int widthMmMul100)
 		{
 		} // end SetColWidth method
+
+		/// <summary>
+		/// Количество листов в документе (-1 - документ не создан)
+		/// </summary>
+		public int SpreadsheetsCount
+		{
+			get
+			{
+				if (m_workBook != null)
+					return m_workBook.Worksheets.Count;
+
+				return -1;
+			}
+		} // end SpreadsheetsCount property
+
+		/// <summary>
+		/// Выбрать лист, с которым работают дальнейшие вызовы
+		/// </summary>
+		/// <param name="index">Индекс листа (от 0; у Excel листы нумеруются от 1)</param>
+		public void SetWorkingSpreadsheet(int index)
+		{
+			if (m_workBook != null)
+				m_workSheet = (_Excel.Worksheet)m_workBook.Worksheets[index + 1];
+			else
+				throw new Exception("Document not created");
+		} // end SetWorkingSpreadsheet method
+
+		/// <summary>
+		/// Вставить новый лист с указанным именем на указанную позицию
+		/// </summary>
+		/// <param name="name">Имя листа</param>
+		/// <param name="index">Позиция листа (от 0)</param>
+		public void InsertSpreadsheet(string name, short index)
+		{
+			if (m_workBook != null)
+			{
+				var sheets = m_workBook.Worksheets;
+				// Excel inserts before or after an existing sheet, so a position past the last
+				// sheet appends the new one at the end.
+				var sheet = index < sheets.Count
+					? (_Excel.Worksheet)sheets.Add(sheets[index + 1], missing, missing, missing)
+					: (_Excel.Worksheet)sheets.Add(missing, sheets[sheets.Count], missing, missing);
+				sheet.Name = name;
+			}
+			else
+				throw new Exception("Document not created");
+		} // end InsertSpreadsheet method
 
 		#region Внутренние (private) методы
 		/// <summary>

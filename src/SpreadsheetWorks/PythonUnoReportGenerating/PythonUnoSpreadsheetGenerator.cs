@@ -30,6 +30,9 @@ namespace SpreadsheetWorks.PythonUnoReportGenerating
                 _StartProcess();
                 _Cmd("try_connect");
                 _ReadOk();
+                // The bridge is ended again, so nothing is left running when the caller gives up
+                // (a cancelled save dialog); Connect_And_CreateDocument starts it anew.
+                _Kill();
                 return true;
             }
             catch (Exception ex)
@@ -46,8 +49,7 @@ namespace SpreadsheetWorks.PythonUnoReportGenerating
         // ─── Document lifecycle ───────────────────────────────────────
         public void Connect_And_CreateDocument(string documentFullPath)
         {
-            // Needs a bridge already started by TryConnect. Otherwise _Cmd throws because stdin is
-            // null.
+            if (_process == null) _StartProcess();
             _Cmd("connect_and_create", w => w.WriteString("path", documentFullPath));
             _ReadOk();
         }
@@ -497,7 +499,8 @@ namespace SpreadsheetWorks.PythonUnoReportGenerating
             }
             else
             {
-                pythonExe = "python3";
+                // Debian's python3-uno belongs to /usr/bin/python3, which another python3 may shadow on PATH.
+                pythonExe = OperatingSystem.IsLinux() && File.Exists("/usr/bin/python3") ? "/usr/bin/python3" : "python3";
             }
 
             var psi = new ProcessStartInfo(pythonExe, $"\"{scriptPath}\"")
@@ -651,7 +654,10 @@ namespace SpreadsheetWorks.PythonUnoReportGenerating
             // Closing stdin first gives the script end-of-input before it is killed. Errors are
             // swallowed so that cleanup never throws.
             try { _stdin?.Close(); } catch { }
-            try { _process?.Kill(); } catch { }
+            // On end-of-input the script closes the document and ends soffice; the tree kill is the
+            // fallback for a bridge that does not exit in time.
+            try { _process?.WaitForExit(10000); } catch { }
+            try { _process?.Kill(true); } catch { }
             _stdin = null;
             _stdout = null;
             _process = null;

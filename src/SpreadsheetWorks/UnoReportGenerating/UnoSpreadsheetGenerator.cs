@@ -21,6 +21,31 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		/// </summary>
 		private unoidl.com.sun.star.table.BorderLine _defaultBorderLine = new unoidl.com.sun.star.table.BorderLine(0, unchecked ((short)(35)), (short)0, (short)0);
 
+		/// <summary>
+		/// Margins are in 1/100 mm, as the other sizes. They and the paper go to the page style of
+		/// the working sheet: A4, turned for landscape, no grid, headings, header or footer.
+		/// </summary>
+		public void SetDocumentPrintParams(int marginLeft = 2000, int marginRight = 2000, int marginTop = 2000, int marginBottom = 2000, bool paperOrientationLandscape = false, int printScale = 100)
+		{
+			string pageStyleName = (string)((XPropertySet)this.WorkingSpreadsheet).getPropertyValue("PageStyle").Value;
+			unoidl.com.sun.star.container.XNameAccess xStyleFamilies = ((unoidl.com.sun.star.style.XStyleFamiliesSupplier)this.Document).getStyleFamilies();
+			unoidl.com.sun.star.container.XNameAccess xPageStyles = (unoidl.com.sun.star.container.XNameAccess)xStyleFamilies.getByName("PageStyles").Value;
+			XPropertySet xPageProp = (XPropertySet)xPageStyles.getByName(pageStyleName).Value;
+			xPageProp.setPropertyValue("LeftMargin", new uno.Any(marginLeft));
+			xPageProp.setPropertyValue("RightMargin", new uno.Any(marginRight));
+			xPageProp.setPropertyValue("TopMargin", new uno.Any(marginTop));
+			xPageProp.setPropertyValue("BottomMargin", new uno.Any(marginBottom));
+			xPageProp.setPropertyValue("HeaderIsOn", new uno.Any(false));
+			xPageProp.setPropertyValue("FooterIsOn", new uno.Any(false));
+			// A4 is 210 x 297 mm; landscape swaps the sides.
+			xPageProp.setPropertyValue("IsLandscape", new uno.Any(paperOrientationLandscape));
+			xPageProp.setPropertyValue("Width", new uno.Any(paperOrientationLandscape ? 29700 : 21000));
+			xPageProp.setPropertyValue("Height", new uno.Any(paperOrientationLandscape ? 21000 : 29700));
+			xPageProp.setPropertyValue("PageScale", new uno.Any((short)printScale));
+			xPageProp.setPropertyValue("PrintHeaders", new uno.Any(false));
+			xPageProp.setPropertyValue("PrintGrid", new uno.Any(false));
+		}
+
 		public void SetPrintArea(int endColumn, int endRow, int pageHeight)
 		{
 			unoidl.com.sun.star.sheet.XPrintAreas xPrintAreas = (unoidl.com.sun.star.sheet.XPrintAreas)this.WorkingSpreadsheet;
@@ -432,14 +457,14 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			xCellRange.getCellByPosition(0, 0).setFormula(cellText);
 		}
 		public void JustMergeSetTextAlignWrap(string rgFirstCol, int rgFirstRow, string rgSecondCol, int rgSecondRow,
-			string cellText, unoidl.com.sun.star.table.CellHoriJustify hAlign = unoidl.com.sun.star.table.CellHoriJustify.CENTER, unoidl.com.sun.star.table.CellVertJustify vAlign = unoidl.com.sun.star.table.CellVertJustify.CENTER, bool wrap = false)
+			string cellText, CellHoriJustify hAlign = CellHoriJustify.CENTER, CellVertJustify vAlign = CellVertJustify.CENTER, bool wrap = false)
 		{
 			unoidl.com.sun.star.table.XCellRange xCellRange = this.GetRangeByName(rgFirstCol, rgFirstRow, rgSecondCol, rgSecondRow);
 			this.MergeRange(xCellRange);
 			unoidl.com.sun.star.beans.XPropertySet xProper = (unoidl.com.sun.star.beans.XPropertySet)xCellRange;
 			// Positional arguments: wrap comes from the caller. The number format is left
 			// unchanged.
-			this.SetStyleOfCellsText(xProper, false, (int)0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, wrap, hAlign, vAlign);
+			this.SetStyleOfCellsText(xProper, false, (int)0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, wrap, (unoidl.com.sun.star.table.CellHoriJustify)hAlign, (unoidl.com.sun.star.table.CellVertJustify)vAlign);
 			xCellRange.getCellByPosition(0, 0).setFormula(cellText);
 		}
 		public void JustMergeIntervalAsTableCellAndSetText(string rgFirstCol, int rgFirstRow, string rgSecondCol, int rgSecondRow, string cellText)
@@ -599,24 +624,24 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		public void JustSetRangeTextStyle(string rgFirstCol, int rgFirstRow, string rgSecondCol, int rgSecondRow, 
 			bool setCharColor = false, int charColor = (int)0x00000000, float charHeight = -1f,
 			bool setBold = false, bool setItalic = false, string setFontName = null, bool setWrap = false,
-			unoidl.com.sun.star.table.CellHoriJustify setHoriJustify = unoidl.com.sun.star.table.CellHoriJustify.STANDARD,
-			unoidl.com.sun.star.table.CellVertJustify setVertJustify = unoidl.com.sun.star.table.CellVertJustify.STANDARD,
+			CellHoriJustify setHoriJustify = CellHoriJustify.STANDARD,
+			CellVertJustify setVertJustify = CellVertJustify.STANDARD,
 			string setNumberFormat = null
 			)
 		{
 			unoidl.com.sun.star.table.XCellRange xCellRange = this.GetRangeByName(rgFirstCol, rgFirstRow, rgSecondCol, rgSecondRow);
-			this.SetStyleOfCellsText((unoidl.com.sun.star.beans.XPropertySet)xCellRange, setCharColor, charColor, charHeight, setBold, setItalic, setFontName, setWrap, setHoriJustify, setVertJustify, setNumberFormat);
+			this.SetStyleOfCellsText((unoidl.com.sun.star.beans.XPropertySet)xCellRange, setCharColor, charColor, charHeight, setBold, setItalic, setFontName, setWrap, (unoidl.com.sun.star.table.CellHoriJustify)setHoriJustify, (unoidl.com.sun.star.table.CellVertJustify)setVertJustify, setNumberFormat);
 		}
 		public void JustSetRangeTextStyle(int rgFirstCol, int rgFirstRow, int rgSecondCol, int rgSecondRow,
 			bool setCharColor = false, int charColor = (int)0x00000000, float charHeight = -1f,
 			bool setBold = false, bool setItalic = false, string setFontName = null, bool setWrap = false,
-			unoidl.com.sun.star.table.CellHoriJustify setHoriJustify = unoidl.com.sun.star.table.CellHoriJustify.STANDARD,
-			unoidl.com.sun.star.table.CellVertJustify setVertJustify = unoidl.com.sun.star.table.CellVertJustify.STANDARD,
+			CellHoriJustify setHoriJustify = CellHoriJustify.STANDARD,
+			CellVertJustify setVertJustify = CellVertJustify.STANDARD,
 			string setNumberFormat = null
 			)
 		{
 			unoidl.com.sun.star.table.XCellRange xCellRange = ((unoidl.com.sun.star.table.XCellRange)WorkingSpreadsheet).getCellRangeByPosition(rgFirstCol, rgFirstRow, rgSecondCol, rgSecondRow);
-			this.SetStyleOfCellsText((unoidl.com.sun.star.beans.XPropertySet)xCellRange, setCharColor, charColor, charHeight, setBold, setItalic, setFontName, setWrap, setHoriJustify, setVertJustify, setNumberFormat);
+			this.SetStyleOfCellsText((unoidl.com.sun.star.beans.XPropertySet)xCellRange, setCharColor, charColor, charHeight, setBold, setItalic, setFontName, setWrap, (unoidl.com.sun.star.table.CellHoriJustify)setHoriJustify, (unoidl.com.sun.star.table.CellVertJustify)setVertJustify, setNumberFormat);
 		}
 		/// <summary>
 		/// Sets borders and fill only. Text and values are left unchanged.
