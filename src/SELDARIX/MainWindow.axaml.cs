@@ -98,18 +98,9 @@ namespace SELDARIX
                 TemplateWorkControllerLink = vm.TemplateWorkController;
                 TestTextLink = vm.TestText;
 
-                // InitForBindingFields is called before the events are subscribed and before
-                // NewTemplateBase. A TemplateChanged raised by the new template then reaches
-                // TemplateWorkView_TemplateChanged with TemplateControlsLink already set.
-                TemplateWorkViewLink.InitForBindingFields();
-                TemplateWorkViewLink.TemplateChanged += TemplateWorkView_TemplateChanged;
                 TemplateWorkViewLink.NeedDoAgainEventAsync += TemplateWorkView_NeedDoAgainEventAsync;
                 TemplateWorkViewLink.NeedGenerateReportAsync += TemplateWorkView_NeedGenerateReportAsync;
-                TemplateWorkViewLink.ShowProgressEvent += TemplateWorkView_ShowProgressEvent;
                 TemplateWorkViewLink.NeedChangeUiEnableVisible += TemplateWork_NeedChangeUiEnableVisible;
-                TemplateWorkViewLink.WorkPassedAsync += TemplateWorkView_WorkPassedAsync;
-            
-                NewTemplateBase();
                 label.Content = Environment.UserName;
 
                 // The flag is raised only after the initial template exists.
@@ -174,21 +165,6 @@ namespace SELDARIX
         public async Task<string?> ShowSaveFileDialog_AndGet_SelectedFilePathAsync(string title, string defaultExtension, FilePickerFileType[] fileTypeFilter, string? suggestedFileName = null)
         {
             return await FileDialogService.ShowSaveFileDialogPathAsync(StorageProvider, title, defaultExtension, fileTypeFilter, suggestedFileName);
-        }
-
-        // индикация подключения к вибростенду на главном экране
-        // вызывается из TemplateWorkView
-        private void TemplateWorkView_ShowProgressEvent(bool obj)
-        {
-            if (obj)
-            {
-                label.Content = "Подключение к ZALLARO-VV";
-                Program.DoEvents();
-            }
-            else
-            {
-                label.Content = "";
-            }
         }
 
         /////////////////////////////////// инновационный дообработчик событий из TemplateWorkView
@@ -264,34 +240,6 @@ namespace SELDARIX
                 fileBaseName);
         }
 
-        // вызывается из TemplateWorkView
-        private async Task TemplateWorkView_WorkPassedAsync(object? sender, EventArgs e)
-        {
-            var re = (TemplateWork_PassedEventArgs)e;
-            if (re.MeasureFileSaveErrorExMessage != null)
-            {
-                await MessageDialogService.ShowWarningAsync("Предупреждение",
-                    "Не удалось сохранить файл замеров:\n" + re.MeasureFileSaveErrorExMessage);
-            }
-
-            // Both messages can appear one after another. The save warning is always shown before
-            // the algorithm error.
-            if (re.AlgorythmErrorExMessage != null)
-            {
-                    await MessageDialogService.ShowErrorAsync("Ошибка",
-                        "Ошибка при работе по шаблону:\n" + re.AlgorythmErrorExMessage);
-            }
-        }
-
-        // вызывается из TemplateWorkView
-        private void TemplateWorkView_TemplateChanged(object? sender, EventArgs e)
-        {
-            var eConv = (TemplateWork_TemplateChangedEventArgs)e;
-            // TemplateControlsLink is assumed non-null here, which holds because the subscription
-            // is made only after it is assigned in the constructor.
-            TemplateControlsLink!.SetControlsFromTemplate(eConv.Template);
-            EnsurePhantomRows();
-        }
 
         /////////////////////////////////// обработка событий из TemplateWorkView end
 

@@ -82,7 +82,6 @@ public class MainWindowViewModel : MainWindowWM
         TemplateWorkView.TemplateChanged += TemplateWorkView_TemplateChanged;
         TemplateWorkView.ShowSettingsEventAsync += TemplateWorkView_ShowSettingsEventAsync;
         TemplateWorkView.ShowProgressEvent += TemplateWorkView_ShowProgressEvent;
-        TemplateWorkView.NeedChangeUiEnableVisible += TemplateWorkView_NeedChangeUiEnableVisible;
         TemplateWorkView.WorkPassedAsync += TemplateWorkView_WorkPassedAsync;
 
         
@@ -709,11 +708,6 @@ public class MainWindowViewModel : MainWindowWM
         {
             _progressWindow?.HideWindow();
         }
-    }
-
-    private void TemplateWorkView_NeedChangeUiEnableVisible(object? sender, EventArgs e)
-    {
-        _ = (TemplateWork_NeedChangeUiEnableVisibleEventArgs)(object)e;
     }
 
     private async Task TemplateWorkView_WorkPassedAsync(object? sender, EventArgs e)
