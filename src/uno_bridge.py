@@ -111,6 +111,12 @@ def _range_by_pos(c1, r1, c2, r2):
     return st["sheet"].getCellRangeByPosition(c1, r1, c2, r2)
 
 
+def _twips_floor(size):
+    # Calc keeps row heights and column widths in whole twips: a size rounded up would make the rows
+    # or columns that the generator fits to a page exceed it, spilling onto extra pages.
+    return int(int(size * 72 / 127) * 127 / 72)
+
+
 def _format_key(fmt):
     formats = st["doc"].NumberFormats
     key = formats.queryKey(fmt, LOCALE, False)
@@ -268,8 +274,8 @@ def set_print_area(end_column, end_row, page_height):
 
 
 def set_default_rows_heights_and_cols_widths(row_height, col_width):
-    st["sheet"].Rows.Height = int(row_height)
-    st["sheet"].Columns.Width = int(col_width)
+    st["sheet"].Rows.Height = _twips_floor(row_height)
+    st["sheet"].Columns.Width = _twips_floor(col_width)
 
 
 def set_default_font_name(font_name):
@@ -281,7 +287,7 @@ def set_default_font_height(font_height):
 
 
 def set_row_height(cell_row, size):
-    st["sheet"].Rows.getByIndex(cell_row - 1).Height = size
+    st["sheet"].Rows.getByIndex(cell_row - 1).Height = _twips_floor(size)
 
 
 def get_spreadsheets_count():
@@ -396,7 +402,7 @@ def is_col_empty(col_index, row_count):
 
 
 def set_col_width(col_index, width):
-    st["sheet"].Columns.getByIndex(col_index).Width = width
+    st["sheet"].Columns.getByIndex(col_index).Width = _twips_floor(width)
 
 
 COMMANDS = {f.__name__: f for f in (

@@ -10,7 +10,7 @@ namespace SELDARIX
 	{
 		public string GetApplicationDataPath()
 		{
-			return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+			return Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create);
 		}
 
 		public string Combine(params string[] paths)
