@@ -33,10 +33,11 @@ namespace SELDARIX
                 // The process ends when the main window closes, even if dialogs such as
                 // BackendInfoWindow are still open.
                 desktop.ShutdownMode = ShutdownMode.OnMainWindowClose;
-                desktop.MainWindow = new MainWindow();
                 // The view-model is set on the application, not the window; the window sees it
-                // only if it does not set its own DataContext.
+                // only if it does not set its own DataContext. Built first: it loads the settings
+                // the window's update service reads.
                 DataContext = new MainWindowWM();
+                desktop.MainWindow = new MainWindow();
             }
 
             base.OnFrameworkInitializationCompleted();

@@ -75,8 +75,12 @@ namespace SELDARIX
                     var window = new UpdateFoundWindow(vm);
                     await window.ShowDialog(this);
                     return vm.DialogResult;
-                });
+                },
+                updatesBaseUrl: TorvaDor.Globe.ReportSettings.UpdatesBaseUrl);
             _updateService.ProgressChangedEvent += UpdateService_ProgressChangedEvent;
+            // The date and version of the last check go back into Settings.xml.
+            _updateService.VersionUpdateCompletedEvent += _ => UpdateService_UpdateCheckCompletedEvent();
+            _updateService.UpdateCheckCompletedEvent += UpdateService_UpdateCheckCompletedEvent;
 
             _viewModel = new MainWindowViewModel(
                 storageProviderGetter: () => StorageProvider,
@@ -118,6 +122,9 @@ namespace SELDARIX
             // The update check waits for Opened so its dialogs, which use this window as owner,
             // have a visible parent.
             Opened += MainWindow_Opened;
+            // Tunnelling: the window sees its keys before a focused grid, which would take F2 to
+            // start a cell edit.
+            AddHandler(KeyDownEvent, MainWindow_KeyDown, RoutingStrategies.Tunnel);
         }
 
         private async Task<bool?> ShowWarningDialogAsync(string title, string message, bool flagVisible,
@@ -139,10 +146,22 @@ namespace SELDARIX
                 return;
             }
 
-            _updateProgressWindow ??= new ProgressWindow();
+            if (_updateProgressWindow == null)
+            {
+                _updateProgressWindow = new ProgressWindow();
+                // A window the user closed cannot be shown again: the next progress makes a new one.
+                _updateProgressWindow.Closed += (_, _) => _updateProgressWindow = null;
+            }
             _updateProgressWindow.ShowWindow();
             _updateProgressWindow.SetMessage(info.Message);
             _updateProgressWindow.SetProgress(info.IsIndeterminate, info.Percent);
+        }
+
+        private void UpdateService_UpdateCheckCompletedEvent()
+        {
+            TorvaDor.Globe.ReportSettings.LastUpdatesCheckDateStamp = _updateService!.LastUpdatesCheckDateStamp;
+            TorvaDor.Globe.ReportSettings.LastUpdatesCheckVersionString = _updateService.LastUpdatesCheckVersionString;
+            AvaloniaSettingsService.Save(StorageWorksLink!.AppDataStorage_Path);
         }
 
         private async void MainWindow_Opened(object? sender, EventArgs e)
@@ -203,24 +222,11 @@ namespace SELDARIX
         private async Task TemplateWorkView_NeedDoAgainEventAsync(object? sender, EventArgs e)
         {
             var eConv = (TemplateWork_NeedDoAgainEventArgs)e;
-            var box = MessageBoxManager.GetMessageBoxCustom(new MessageBoxCustomParams
-            {
-                ButtonDefinitions = new[]
-                {
-                    new ButtonDefinition { Name = "Да", IsDefault = true },
-                    new ButtonDefinition { Name = "Нет", IsCancel = true }
-                },
-                ContentTitle = "Информация",
-                ContentMessage = "Продолжить работу с текущим шаблоном?",
-                Icon = MsBox.Avalonia.Enums.Icon.Question,
-                Topmost = true
-            });
-
-            var result = await ShowPinnedMsBoxAsync(box);
+            var result = await new ChooseActionWindow(eConv.TemplateName).ShowDialog<bool?>(this);
             // The result is written back into the event args, so TemplateWorkView reads
-            // NeedDoAgain after awaiting this handler. Closing the box without choosing "Да"
+            // NeedDoAgain after awaiting this handler. Closing the window without choosing "Да"
             // counts as "no".
-            eConv.NeedDoAgain = result == "Да";
+            eConv.NeedDoAgain = result == true;
         }
         
         // вызывается из TemplateWorkView
@@ -297,13 +303,14 @@ namespace SELDARIX
         private async void MenuItemSaveTemplate_Click(object? sender, RoutedEventArgs e) =>
             await SaveTemplateAsync(TemplateSavedCallback);
 
+        // радиокнопка "На базовой частоте" на вкладке "Параметры"
+        private async void UseBasePointCoefficientRadioButton_Click(object? sender, RoutedEventArgs e) =>
+            await BasePointWindowController!.ShowAsync();
+
         // кнопка "Проверить"
         private async void MenuItemValidate_Click(object? sender, RoutedEventArgs e)
         {
             await CheckDataAsync(true);
-            // An empty modal window is shown between validation and the HID listing; the listing
-            // starts only after it is closed.
-            await new Window().ShowDialog(this);
             TestTextLink!.Test = "";
             label.Content = Environment.UserName;
             try
@@ -540,11 +547,18 @@ namespace SELDARIX
             var folderPath = StorageWorksLink!.AppDataStorageReports_Path;
             try
             {
-                Process.Start(new ProcessStartInfo
+                using var opener = Process.Start(new ProcessStartInfo
                 {
                     FileName = folderPath,
                     UseShellExecute = true
                 });
+                // On Linux the shell is xdg-open: without a file manager it only exits non-zero.
+                if (StorageWorksLink.IsLinux && opener != null)
+                {
+                    await Task.WhenAny(opener.WaitForExitAsync(), Task.Delay(3000));
+                    if (opener.HasExited && opener.ExitCode != 0)
+                        throw new Exception($"нет программы, открывающей папки (xdg-open: код {opener.ExitCode}).\nПапка: {folderPath}");
+                }
             }
             catch (Exception ex)
             {

@@ -234,6 +234,7 @@ namespace SELDARIX
             {
                 _useBasePointCoeff = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(IsCoefficientEnabled));
             }
         }
 

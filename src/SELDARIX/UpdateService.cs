@@ -16,6 +16,7 @@ public class UpdateService
     private readonly string _softwareName;
     private readonly string _changelogLink;
     private readonly string _changelogLinkText;
+    private readonly string _updatesBaseUrl;
     private bool _automaticUpdatesCheckEnabled;
     private bool _showMessageBoxIsNewVersionJustFound;
     private bool _isUpdateCheckRunInBackgroundMode;
@@ -42,9 +43,11 @@ public class UpdateService
         IAppInfoProvider? appInfoProvider = null,
         string? changelogLink = null,
         string? changelogLinkText = null,
-        Func<RemoteVersionInfo, Task<bool>>? showUpdateFoundDialogAsync = null)
+        Func<RemoteVersionInfo, Task<bool>>? showUpdateFoundDialogAsync = null,
+        string? updatesBaseUrl = null)
     {
         _softwareName = softwareName;
+        _updatesBaseUrl = updatesBaseUrl ?? TorvaDor.Globe.DefaultUpdatesBaseUrl;
         _messageDialogService = messageDialogService ?? new AvaloniaMessageDialogService();
         _fileSystemService = fileSystemService ?? new SystemFileSystemService();
         _appInfoProvider = appInfoProvider ?? AppInfo.Current;
@@ -105,7 +108,7 @@ public class UpdateService
 
     private async Task CheckForUpdatesAsync(CancellationToken cancellationToken)
     {
-        string versionUrl = "http://updates.example/software/" + _softwareName + "_version.txt";
+        string versionUrl = _updatesBaseUrl + _softwareName + "_version.txt";
         OnProgressChangedEvent(new UpdateProgressInfo("Проверка обновлений", true, true, 0));
 
         try
@@ -181,7 +184,7 @@ public class UpdateService
         string assetName = "setup_" + _softwareName + ".exe";
         string localPath = Path.Combine(Path.GetTempPath(), assetName);
         string versionedAssetName = $"setup_{_softwareName}_v{remoteVersionInfo.VersionString}.exe";
-        string url = "http://updates.example/software/" + versionedAssetName;
+        string url = _updatesBaseUrl + versionedAssetName;
 
         try
         {

@@ -15,6 +15,7 @@ namespace TorvaDor
         public static List<GraphGFC> GraphGFClist = new List<GraphGFC>();
         public static reportSettings ReportSettings = new reportSettings();
         public static List<string> reportChannels = new List<string>();
+        public const string DefaultUpdatesBaseUrl = "http://updates.example/software/";
 
         /// <summary>
         /// Marked Serializable with public fields; this shape also stores user preferences such as
@@ -48,6 +49,8 @@ namespace TorvaDor
             public bool? AutomaticUpdatesCheckEnabled;
             public DateTime LastUpdatesCheckDateStamp;
             public string LastUpdatesCheckVersionString;
+            // Folder on the update server holding <software>_version.txt and the setup files.
+            public string UpdatesBaseUrl = DefaultUpdatesBaseUrl;
         }
         public struct GraphAmplitude
         {
