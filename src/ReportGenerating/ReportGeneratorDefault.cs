@@ -251,7 +251,7 @@ namespace ReportGenerating
 			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("Q", y + 7, "S", y + 7, ProtocolSettings.Pressure);
 			SpreadsheetWorksLink.JustSetCellTextOnVCenter("T", y + 7, " кПа");
 
-			SpreadsheetWorksLink.JustSetCellTextOnVCenterWithBoldSegments("B", y + 8, "Нормативный документ по поверке: ", ProtocolSettings.RegistryNumber, ", номер в госреестре: ", ProtocolSettings.VerificationDocument);
+			SpreadsheetWorksLink.JustSetCellTextOnVCenterWithBoldSegments("B", y + 8, "Нормативный документ по поверке: ", ProtocolSettings.VerificationDocument, ", номер в госреестре: ", ProtocolSettings.RegistryNumber);
 
 			//Заголовок таблицы
 			SpreadsheetWorksLink.JustSetCellTextOnVCenter(ProtocolSettings.Calibration ? "M" : "N", y + 9, ProtocolSettings.Calibration ? "Средства калибровки:" : "Средства поверки:");

@@ -199,10 +199,10 @@ namespace ReportsTemplatesWorks
                         line = file.ReadLine(); // Дата поверки
                         splittedLine = line.Split(';');
                         splittedLine = splittedLine[1].Split('/');
-                        // The date is rebuilt from its first three '/' parts and parsed with the
-                        // current culture; any failure, including a missing part, falls to the
-                        // catch.
-                        template.Parameters.Date = Convert.ToDateTime((splittedLine[0] + '/' + splittedLine[1] + '/' + splittedLine[2]));
+                        // The date is rebuilt from its first three '/' parts, day/month/year as
+                        // written, whatever the current culture; any failure, including a missing
+                        // part, falls to the catch.
+                        template.Parameters.Date = new DateTime(int.Parse(splittedLine[2]), int.Parse(splittedLine[1]), int.Parse(splittedLine[0]));
                     }
                     catch
                     {
@@ -219,7 +219,7 @@ namespace ReportsTemplatesWorks
                         line = file.ReadLine(); // Дата поверки стенда
                         splittedLine = line.Split(';');
                         splittedLine = splittedLine[1].Split('/');
-                        template.Parameters.StandDate = Convert.ToDateTime((splittedLine[0] + '/' + splittedLine[1] + '/' + splittedLine[2]));
+                        template.Parameters.StandDate = new DateTime(int.Parse(splittedLine[2]), int.Parse(splittedLine[1]), int.Parse(splittedLine[0]));
                     }
                     catch
                     {

@@ -52,6 +52,7 @@ namespace SELDARIX
             {
                 _useBasePointCoeff = value;
                 OnPropertyChanged(nameof(UseBasePointCoeff));
+                OnPropertyChanged(nameof(IsCoefficientEnabled));
             }
         }
 
@@ -66,8 +67,7 @@ namespace SELDARIX
         }
 
         /// <summary>
-        /// Raises no change notification of its own, so bindings refresh only when
-        /// UseBasePointCoeff is notified and re-read.
+        /// Has no setter; the UseBasePointCoeff setter raises its change notification.
         /// </summary>
         public bool IsCoefficientEnabled => !UseBasePointCoeff;
 

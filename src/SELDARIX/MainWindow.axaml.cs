@@ -547,18 +547,11 @@ namespace SELDARIX
             var folderPath = StorageWorksLink!.AppDataStorageReports_Path;
             try
             {
-                using var opener = Process.Start(new ProcessStartInfo
+                Process.Start(new ProcessStartInfo
                 {
                     FileName = folderPath,
                     UseShellExecute = true
                 });
-                // On Linux the shell is xdg-open: without a file manager it only exits non-zero.
-                if (StorageWorksLink.IsLinux && opener != null)
-                {
-                    await Task.WhenAny(opener.WaitForExitAsync(), Task.Delay(3000));
-                    if (opener.HasExited && opener.ExitCode != 0)
-                        throw new Exception($"нет программы, открывающей папки (xdg-open: код {opener.ExitCode}).\nПапка: {folderPath}");
-                }
             }
             catch (Exception ex)
             {
