@@ -53,10 +53,6 @@ namespace ReportsTemplatesWorks
 
         public void SetControlsFromTemplate(Template template)
         {
-            // Coefficient and interface are read before the new parameters are applied, so the
-            // ranges refreshed below use the settings that were in effect before loading.
-            Get_Coefficient_IsInterface420(out double coefficient, out bool isInterface420);
-
             // Unsubscribed while parameters load so the change event does not refresh ranges
             // against tables that are about to be replaced. The finally block re-attaches the
             // handler even if loading throws.
@@ -69,6 +65,9 @@ namespace ReportsTemplatesWorks
             {
                 Params.InterfaceOrCoefficientChanged += Params_InterfaceOrCoefficientChanged;
             }
+            // Coefficient and interface are read after the new parameters are applied, so the
+            // ranges refreshed below use the loaded template's settings.
+            Get_Coefficient_IsInterface420(out double coefficient, out bool isInterface420);
             Params.NumericUpDownBaseX = DataGridViewAmplX.SetGridFromReportAmpl(template.ReportAmplX);
             Params.NumericUpDownBaseY = DataGridViewAmplY.SetGridFromReportAmpl(template.ReportAmplY);
             Params.NumericUpDownBaseZ = DataGridViewAmplZ.SetGridFromReportAmpl(template.ReportAmplZ);

@@ -257,7 +257,7 @@ namespace ReportsTemplatesWorks
 
         /// <summary>
         /// Beyond checking each cell, a table with any real or typed row must have exactly one base
-        /// point. On that failure the indices are set to row 0 and the last property.
+        /// point. On that failure the indices are set to row 0 and the base-point (Tolerance) column.
         /// </summary>
         public void ValidateTable(ref int row, ref int col)
         {
@@ -284,7 +284,7 @@ namespace ReportsTemplatesWorks
             }
             if (this.Any(x => !x.IsPhantom || HasUserInput(x)))
             {
-                row = 0; col = props.Length - 1;
+                row = 0; col = 5; //tolerance boolean checkbox (base point) column
                 if (countOfBasePoints < 1)
                     throw new Exception(ErrorCode.BasePointNotSet.ToString());
                 if (countOfBasePoints > 1)
