@@ -631,7 +631,9 @@ namespace SELDARIX
             }
             catch (Exception ex)
             {
-                pollError = ex;
+                // A stopped timer means Dispose closed the link under this poll (the window was
+                // closed): no lost connection to report or reconnect.
+                pollError = _pollTimer.IsEnabled ? ex : null;
                 StopPolling();
                 IsConnected = false;
                 IsVibrOn = false;

@@ -223,6 +223,11 @@ namespace SELDARIX
         /// </summary>
         private void OnPropertyChangedForTimer(object? sender, PropertyChangedEventArgs e)
         {
+            if (e.PropertyName is nameof(IsSignalControlsEnabled) or nameof(IsFreqRangeValid))
+            {
+                ApplyRandomNowCommand.RaiseCanExecuteChanged();
+            }
+
             if (e.PropertyName == nameof(IsConnected))
             {
                 if (IsConnected)

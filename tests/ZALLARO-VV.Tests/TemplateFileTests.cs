@@ -1,6 +1,9 @@
 using ReportsTemplatesWorks;
 using Xunit;
 
+// The program keeps its settings and state in statics (TorvaDor.Globe): the test classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ZALLARO_VV.Tests;
 
 public class TemplateFileTests
