@@ -246,7 +246,6 @@ namespace SELDARIX
                 fileBaseName);
         }
 
-
         /////////////////////////////////// обработка событий из TemplateWorkView end
 
         private void SwitchOnOff(bool on)

@@ -23,7 +23,7 @@ public class ProtocolTests
         string folder = Directory.CreateTempSubdirectory().FullName;
         string csv = Path.Combine(folder, "замер.csv"), pdf = Path.Combine(folder, "протокол.pdf");
         MakeReport(Settings.ParameterValues.A, "1001", baseAt: 159.2).SaveToFile(csv);
-        var dialogs = new Dialogs(new[] { csv }, pdf);
+        var dialogs = new RecordingDialogs(new[] { csv }, pdf);
         var viewModel = NewMainWindowViewModel(folder, dialogs);
         Globe.ReportSettings.ProtocolNumber = "17/26";
 
@@ -100,7 +100,7 @@ public class ProtocolTests
     public void BasePointIsTakenFromTheMarkedRow(int markedRow, bool useBasePointCoeff, string coefficient, string? message, bool? dialogResult, double? coefficientSet)
     {
         var report = MakeReport(Settings.ParameterValues.A, "1004", baseAt: 0);
-        var dialogs = new Dialogs(Array.Empty<string>(), null);
+        var dialogs = new RecordingDialogs(Array.Empty<string>(), null);
         var viewModel = new BasePointSelectViewModel(report, dialogs) { UseBasePointCoeff = !useBasePointCoeff };
         var changed = new List<string?>();
         viewModel.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
@@ -130,7 +130,7 @@ public class ProtocolTests
         string first = Path.Combine(folder, "1.csv"), second = Path.Combine(folder, "2.csv");
         MakeReport(Settings.ParameterValues.A, "1005", baseAt: 159.2).SaveToFile(first);
         MakeReport(secondMode, "1006", baseAt: 159.2).SaveToFile(second);
-        var dialogs = new Dialogs(new[] { first, second }, null); // the save dialog is cancelled
+        var dialogs = new RecordingDialogs(new[] { first, second }, null); // the save dialog is cancelled
         var viewModel = NewMainWindowViewModel(folder, dialogs);
 
         await viewModel.GenerateThroughChannelsProtocolFromFilesAsync();
@@ -160,7 +160,7 @@ public class ProtocolTests
     }
 
     /// <summary>The main window's view model with its settings and files in the given folder.</summary>
-    private static MainWindowViewModel NewMainWindowViewModel(string folder, Dialogs dialogs)
+    private static MainWindowViewModel NewMainWindowViewModel(string folder, RecordingDialogs dialogs)
     {
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", folder);
         return new MainWindowViewModel(() => DispatchProxy.Create<IStorageProvider, NoStorageProvider>(), null, dialogs, dialogs);
@@ -180,23 +180,5 @@ public class ProtocolTests
     public class NoStorageProvider : DispatchProxy
     {
         protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) => throw new NotSupportedException(targetMethod?.Name);
-    }
-
-    private sealed class Dialogs(string[] openPaths, string? savePath) : IMessageDialogService, IFileDialogService
-    {
-        public List<string> Messages { get; } = new();
-        public string? SuggestedName { get; private set; }
-        public Task<bool> AskQuestionAsync(string title, string message) { Messages.Add(message); return Task.FromResult(false); }
-        public Task<bool> AskConfirmationAsync(string title, string message) { Messages.Add(message); return Task.FromResult(false); }
-        public Task ShowInfoAsync(string title, string message) { Messages.Add(message); return Task.CompletedTask; }
-        public Task ShowWarningAsync(string title, string message) { Messages.Add(message); return Task.CompletedTask; }
-        public Task ShowErrorAsync(string title, string message) { Messages.Add(message); return Task.CompletedTask; }
-        public Task<ButtonResult> ShowAsync(MessageDialogOptions options) { Messages.Add(options.Message); return Task.FromResult(ButtonResult.None); }
-        public Task<string[]> ShowOpenFileDialogPathsAsync(IStorageProvider storageProvider, string title, bool allowMultiple, FilePickerFileType[] fileTypeFilter, string? suggestedFileName = null) => Task.FromResult(openPaths);
-        public Task<string?> ShowSaveFileDialogPathAsync(IStorageProvider storageProvider, string title, string defaultExtension, FilePickerFileType[] fileTypeFilter, string? suggestedFileName = null)
-        {
-            SuggestedName = suggestedFileName;
-            return Task.FromResult(savePath);
-        }
     }
 }

@@ -145,15 +145,4 @@ public class SettingsAndUpdateTests
                 : new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(body) });
         }
     }
-
-    private sealed class RecordingDialogs : IMessageDialogService
-    {
-        public List<string> Messages { get; } = new();
-        public Task<bool> AskQuestionAsync(string title, string message) { Messages.Add(message); return Task.FromResult(false); }
-        public Task<bool> AskConfirmationAsync(string title, string message) { Messages.Add(message); return Task.FromResult(false); }
-        public Task ShowInfoAsync(string title, string message) { Messages.Add(message); return Task.CompletedTask; }
-        public Task ShowWarningAsync(string title, string message) { Messages.Add(message); return Task.CompletedTask; }
-        public Task ShowErrorAsync(string title, string message) { Messages.Add(message); return Task.CompletedTask; }
-        public Task<ButtonResult> ShowAsync(MessageDialogOptions options) { Messages.Add(options.Message); return Task.FromResult(ButtonResult.None); }
-    }
 }
