@@ -9,12 +9,6 @@ using Xunit;
 
 namespace ZALLARO_VV.Tests;
 
-// The protocol jobs share the static Globe settings and graph lists and set XDG_CONFIG_HOME, so they
-// run apart from the other test classes.
-[CollectionDefinition(nameof(ProtocolTests), DisableParallelization = true)]
-public class ProtocolCollection { }
-
-[Collection(nameof(ProtocolTests))]
 public class ProtocolTests
 {
     [Fact]

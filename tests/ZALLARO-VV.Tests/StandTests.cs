@@ -7,11 +7,7 @@ using Xunit;
 
 namespace ZALLARO_VV.Tests;
 
-[CollectionDefinition(nameof(StandTests), DisableParallelization = true)]
-public class StandCollection { }
-
 /// <summary>The jobs on the stand, over the simulated stand of stubs/HidApi (ZALLARO_VV_SIMULATED_STAND=1).</summary>
-[Collection(nameof(StandTests))]
 public class StandTests
 {
     private const int Vid = 0x0483, Pid = 0x5719;

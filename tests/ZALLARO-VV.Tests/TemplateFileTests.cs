@@ -1,7 +1,8 @@
 using ReportsTemplatesWorks;
 using Xunit;
 
-// The program keeps its settings and state in statics (TorvaDor.Globe): the test classes run one at a time.
+// The program keeps its settings and state in statics (TorvaDor.Globe, the UI dispatcher) and the
+// tests set XDG_CONFIG_HOME: the test classes run one at a time.
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace ZALLARO_VV.Tests;
