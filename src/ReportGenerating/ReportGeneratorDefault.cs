@@ -19,6 +19,9 @@ namespace ReportGenerating
 		private string Val1 = "", Val2 = "", Val3 = "";
 		private bool Good = true;
 
+		/// <summary>Typed text such as "7/26" or "0417" behind an apostrophe, so the spreadsheet does not read it as a date or a number.</summary>
+		private static string AsTypedText(string value) => string.IsNullOrEmpty(value) ? "" : "'" + value;
+
 
 		public ReportGeneratorDefault(string achImagePath, string afchImagePath)
 		{
@@ -88,7 +91,7 @@ namespace ReportGenerating
 			// Pages after the first show the protocol number as a formula pointing at the cell
 			// where the first page wrote it. That cell is S8 in the standard layout and T8 in the
 			// multi-channel layout, so the first page's layout must keep that cell in place.
-			string protNum = (currentListNumber > 0) ? "=" + (trueStandart_falseThroughChannels ? "S8" : "T8") : ProtocolSettings.ProtocolNumber ?? "";
+			string protNum = (currentListNumber > 0) ? "=" + (trueStandart_falseThroughChannels ? "S8" : "T8") : AsTypedText(ProtocolSettings.ProtocolNumber);
 			if (trueStandart_falseThroughChannels)
 			{
 				SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("S", x_deb + 1, "W", x_deb + 1, protNum);
@@ -212,7 +215,7 @@ namespace ReportGenerating
 			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("S", y, "AD", y, CurrentReport.Parameters.Name);
 
 			SpreadsheetWorksLink.JustSetCellTextOnVCenter("M", y + 1, "зав. №");
-			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("P", y + 1, "U", y + 1, CurrentReport.Parameters.SensorNumber);
+			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("P", y + 1, "U", y + 1, AsTypedText(CurrentReport.Parameters.SensorNumber));
 			SpreadsheetWorksLink.JustSetRangeTextStyle("P", y + 1, "P", y + 1, false, 0, 12, false, false, null, false);
 
 			SpreadsheetWorksLink.JustSetRangeTextStyle("E", y, "AD", y + 1, false, 0, -1, true, false);
@@ -747,7 +750,7 @@ namespace ReportGenerating
 			int x = y + 6;
 			for (int i = 0; i < ChannelsCount; i++)
 			{
-				SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("B", x, "E", x + 2, CurrentCHReport.Setts[i].SensorNumber);
+				SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("B", x, "E", x + 2, AsTypedText(CurrentCHReport.Setts[i].SensorNumber));
 				SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("F", x, "I", x, "Уст. знач.");
 				SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("F", x + 1, "I", x + 1, "Изм. знач.");
 				SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("F", x + 2, "I", x + 2, "δ");
@@ -921,7 +924,7 @@ namespace ReportGenerating
 			int y_T0 = y + 7;
 			for (int i = 0; i < ChannelsCount; i++)
 			{
-				SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("B", y_T0, "G", y_T0 + 1, CurrentCHReport.Setts[i].SensorNumber);
+				SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("B", y_T0, "G", y_T0 + 1, AsTypedText(CurrentCHReport.Setts[i].SensorNumber));
 				SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("H", y_T0, "M", y_T0, "Изм. знач.");
 				SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("H", y_T0 + 1, "M", y_T0 + 1, "δ, %");
 				double ReferenceAmpl = CurrentCHReport.BaseX[i].ForReport;
@@ -1056,7 +1059,7 @@ namespace ReportGenerating
 				int yy = y + ((i / 2) * 2);
 				if (i % 2 == 0)
 				{
-					SpreadsheetWorksLink.JustSetCellStringValue("B", yy, CurrentCHReport.Setts[i].SensorNumber);
+					SpreadsheetWorksLink.JustSetCellStringValue("B", yy, AsTypedText(CurrentCHReport.Setts[i].SensorNumber));
 					SpreadsheetWorksLink.JustSetCellStringValue("J", yy, passedMapping[i] ? "Соответствует" : "Не соответствует");
 
 					if (!passedMapping[i])
@@ -1067,7 +1070,7 @@ namespace ReportGenerating
 				}
 				else
 				{
-					SpreadsheetWorksLink.JustSetCellStringValue("R", yy, CurrentCHReport.Setts[i].SensorNumber);
+					SpreadsheetWorksLink.JustSetCellStringValue("R", yy, AsTypedText(CurrentCHReport.Setts[i].SensorNumber));
 					SpreadsheetWorksLink.JustSetCellStringValue("Z", yy, passedMapping[i] ? "Соответствует" : "Не соответствует");
 
 					if (!passedMapping[i])

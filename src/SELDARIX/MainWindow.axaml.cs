@@ -310,9 +310,6 @@ namespace SELDARIX
         private async void MenuItemValidate_Click(object? sender, RoutedEventArgs e)
         {
             await CheckDataAsync(true);
-            // An empty modal window is shown between validation and the HID listing; the listing
-            // starts only after it is closed.
-            await new Window().ShowDialog(this);
             TestTextLink!.Test = "";
             label.Content = Environment.UserName;
             try

@@ -89,6 +89,7 @@ namespace SELDARIX
                 {
                     OnPropertyChanged(nameof(IsSignalControlsEnabled));
                     OnPropertyChanged(nameof(IsSettingsControlsEnabled));
+                    OnPropertyChanged(nameof(IsCurrentIcpEnabled));
                 }
             }
         }
@@ -102,6 +103,7 @@ namespace SELDARIX
                 {
                     OnPropertyChanged(nameof(IsSignalControlsEnabled));
                     OnPropertyChanged(nameof(IsSettingsControlsEnabled));
+                    OnPropertyChanged(nameof(IsCurrentIcpEnabled));
                     OnPropertyChanged(nameof(PrimaryButtonText));
                 }
             }
@@ -115,6 +117,7 @@ namespace SELDARIX
                 if (SetProperty(ref _isVibrOn, value))
                 {
                     OnPropertyChanged(nameof(IsSettingsControlsEnabled));
+                    OnPropertyChanged(nameof(IsCurrentIcpEnabled));
                     OnPropertyChanged(nameof(VibrStateText));
                 }
             }

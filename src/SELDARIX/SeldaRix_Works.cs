@@ -348,9 +348,9 @@ namespace SELDARIX
 
             seldaRixSettings.CurrentICP = CurrentICPValues.Unknown;
 
-            // The ICP current field is only read for the I420 interface. For every other interface
+            // The ICP current field is only read for the ICP interface. For every other interface
             // it stays Unknown, whatever the bits hold.
-            if (seldaRixSettings.Interface == InterfaceValues.I420)
+            if (seldaRixSettings.Interface == InterfaceValues.ICP)
             {
                 foreach (KeyValuePair<CurrentICPValues, int> item in ControlRegister_CurrentICPValues)
                 {
@@ -413,9 +413,9 @@ namespace SELDARIX
                 throw new Exception("Unknown Interface in SeldaRix_Works.UpdateSettings: " + settings.Interface.ToString());
             }
 
-            // The current field is only changed for I420. For other interfaces the bits already on
+            // The current field is only changed for ICP. For other interfaces the bits already on
             // the device stay as they are.
-            if (settings.Interface == InterfaceValues.I420)
+            if (settings.Interface == InterfaceValues.ICP)
             {
                 if (ControlRegister_CurrentICPValues.ContainsKey(settings.CurrentICP))
                 {

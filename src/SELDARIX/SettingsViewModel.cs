@@ -415,7 +415,7 @@ namespace SELDARIX
                     {
                         // The invariant culture means only '.' is accepted as the decimal
                         // separator. For example, "1.5" parses, while "1,5" fails here.
-                        Globe.ReportSettings.Coefficient = double.Parse(CoefficientText, CultureInfo.InvariantCulture);
+                        Globe.ReportSettings.Coefficient = double.Parse(CoefficientText, NumberStyles.Float, CultureInfo.InvariantCulture);
                     }
                     catch
                     {

@@ -14,7 +14,7 @@ namespace SELDARIX
     /// </summary>
     public class TemplateWork
     {
-        public const bool IsPauseEnabled = true;
+        public const bool IsPauseEnabled = false;
         public const bool IsNeedShowErrorStackTrace = false;
 
         /// <summary>

@@ -123,7 +123,7 @@ public class TemplateWorkView : INotifyPropertyChanged
     /// </summary>
     public void InitForBindingFields()
     {
-        PauseResumeButton_Visible = TemplateWork.IsPauseEnabled;
+        PauseResumeButton_Visible = false;
         SetButtonsState(TemplateWork.State.Stopped);
         Label4maMeasure_Visible = false;
         TabControl_SelectedIndex = TabControl_SelectedIndexOffset;

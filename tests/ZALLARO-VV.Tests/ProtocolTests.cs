@@ -16,19 +16,20 @@ public class ProtocolTests
     {
         string folder = Directory.CreateTempSubdirectory().FullName;
         string csv = Path.Combine(folder, "замер.csv"), pdf = Path.Combine(folder, "протокол.pdf");
-        MakeReport(Settings.ParameterValues.A, "1001", baseAt: 159.2).SaveToFile(csv);
+        MakeReport(Settings.ParameterValues.A, "0815", baseAt: 159.2).SaveToFile(csv);
         var dialogs = new RecordingDialogs(new[] { csv }, pdf);
         var viewModel = NewMainWindowViewModel(folder, dialogs);
-        Globe.ReportSettings.ProtocolNumber = "17/26";
+        Globe.ReportSettings.ProtocolNumber = "7/26";
 
         await viewModel.ReadReportAndGenerateProtocolAsync();
         string text = PdfText(pdf);
         Directory.Delete(folder, true);
 
-        Assert.Equal("ДН-3 1001", dialogs.SuggestedName);
+        Assert.Equal("ДН-3 0815", dialogs.SuggestedName);
         Assert.Equal("Протокол успешно сформирован.", dialogs.Messages.Last());
         Assert.Equal(2, text.Split('\f', StringSplitOptions.RemoveEmptyEntries).Length);
-        Assert.Equal(2, CountOf(text, "17/26")); // page 1 and, through its formula, page 2
+        Assert.Equal(2, CountOf(text, "7/26")); // page 1 and, through its formula, page 2
+        Assert.Equal(2, CountOf(text, "0815")); // the header and, through its formula, the conclusion
         Assert.Contains("Нормативный документ по поверке: МИ 2070-90, номер в госреестре: 12345-67", text);
         Assert.Contains("0,098000", text); // the coefficient at 1 m/s²: 0.098 V / 1 m/s²
         Assert.Contains("-4,00", text); // the frequency response at 10 Hz against the base point

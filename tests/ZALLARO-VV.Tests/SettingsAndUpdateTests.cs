@@ -15,17 +15,21 @@ public class SettingsAndUpdateTests
     {
         string folder = Directory.CreateTempSubdirectory().FullName;
         AvaloniaSettingsService.Load(folder);
-        var dialog = new SettingsViewModel(() => null, new RecordingDialogs())
+        var dialogs = new RecordingDialogs();
+        var dialog = new SettingsViewModel(() => null, dialogs)
         {
             Sensor = "АР-40",
             Temperature = "21",
             UseBasePointCoeff = false,
-            CoefficientText = "2.5",
+            CoefficientText = "2,5",
             Calibration = false,
             DocumentHeaderString = "Лаборатория",
             AutomaticUpdatesCheckEnabled = false,
         };
 
+        Assert.False(await dialog.SaveAsync()); // only '.' separates the decimals
+        Assert.Equal("Неправильно задан коэффициент преобразования", dialogs.Messages.Single());
+        dialog.CoefficientText = "2.5";
         Assert.True(await dialog.SaveAsync());
         AvaloniaSettingsService.Save(folder);
         Globe.ReportSettings = new Globe.reportSettings();

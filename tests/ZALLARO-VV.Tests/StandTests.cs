@@ -121,6 +121,32 @@ public class StandTests
     }
 
     [Fact]
+    public void RemoteControlOffersTheIcpCurrentRightAfterConnectingToAnIcpInputAndReadsItBack()
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        var seldaRix = NewSeldaRix(folder);
+        var viewModel = new RemoteControlWindowViewModel(seldaRix);
+        bool offered = false;
+        viewModel.PropertyChanged += (_, e) => offered |= e.PropertyName == nameof(viewModel.IsCurrentIcpEnabled) && viewModel.IsCurrentIcpEnabled;
+
+        OnUiThread(async end =>
+        {
+            seldaRix.Connect();
+            seldaRix.UpdateSettings(new Settings { Detector = Settings.DetectorValues.Amplitude, Parameter = Settings.ParameterValues.V,
+                Interface = Settings.InterfaceValues.ICP, CurrentICP = Settings.CurrentICPValues.I6, ChannelDetector = Settings.ChannelDetectorValues.ChRange });
+            seldaRix.Disconnect_NoExcept();
+            await viewModel.InitializeAsync();
+            await Task.Delay(1000); // past the settings push that follows the connection
+            viewModel.Dispose();
+            end.Cancel();
+        });
+        Directory.Delete(folder, true);
+
+        Assert.True(offered);
+        Assert.Equal("6", viewModel.SelectedCurrentIcpItem);
+    }
+
+    [Fact]
     public void TrialApplyNowEnablesOnceConnectedAndSetsAFrequencyWithinTheRange()
     {
         string folder = Directory.CreateTempSubdirectory().FullName;
@@ -195,8 +221,8 @@ public class StandTests
     }
 
     [Theory]
-    [InlineData(Settings.InterfaceValues.I420, Settings.CurrentICPValues.I6, Settings.CurrentICPValues.I6)]
-    [InlineData(Settings.InterfaceValues.ICP, Settings.CurrentICPValues.I6, Settings.CurrentICPValues.Unknown)]
+    [InlineData(Settings.InterfaceValues.ICP, Settings.CurrentICPValues.I6, Settings.CurrentICPValues.I6)]
+    [InlineData(Settings.InterfaceValues.I420, Settings.CurrentICPValues.I6, Settings.CurrentICPValues.Unknown)]
     public void ChannelSettingsGoToTheControlRegisterAndReadBack(Settings.InterfaceValues input, Settings.CurrentICPValues current, Settings.CurrentICPValues currentReadBack)
     {
         string folder = Directory.CreateTempSubdirectory().FullName;

@@ -377,8 +377,8 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		public void JustSetCellStringValue(string cellCol, int cellRow, string stringValue)
 		{
 			unoidl.com.sun.star.table.XCell xcell = this.GetCellByName(cellCol, cellRow);
-			// setFormula treats text starting with '=' as a formula. Any other text is stored as
-			// entered.
+			// setFormula treats text starting with '=' as a formula and reads numbers and dates as
+			// such; a leading apostrophe keeps the text as typed.
 			xcell.setFormula(stringValue);
 		}
 		public void JustSetCellTextOnVCenter(string cellCol, int cellRow, string cellText)
