@@ -580,10 +580,17 @@ namespace SELDARIX
             }
 
             var destinationDir = StorageWorksLink.Combine(drivePath, "templates");
-            // Creates the templates folder on the stand if it is missing. An exception here, such
-            // as the drive being removed, is thrown before the try below and is not turned into a
-            // message.
-            Directory.CreateDirectory(destinationDir);
+            // Creates the templates folder on the stand if it is missing; a drive removed or not
+            // writable gives the same message as a failed write.
+            try
+            {
+                Directory.CreateDirectory(destinationDir);
+            }
+            catch (Exception ex)
+            {
+                await MessageDialogService.ShowErrorAsync("Запись шаблона", $"Не удалось записать шаблон:\n{ex.Message}");
+                return;
+            }
 
             var destinationFile = StorageWorksLink.Combine(destinationDir, fileBaseName + ".csv");
             if (File.Exists(destinationFile))

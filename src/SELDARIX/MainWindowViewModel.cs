@@ -281,7 +281,15 @@ public class MainWindowViewModel : MainWindowWM
         }
 
         string text2 = StorageWorks.Combine(seldaRixDrivePath, "templates");
-        Directory.CreateDirectory(text2);
+        try
+        {
+            Directory.CreateDirectory(text2);
+        }
+        catch (Exception ex)
+        {
+            await _messageDialogService.ShowErrorAsync("Запись шаблона", "Не удалось записать шаблон:\n" + ex.Message);
+            return;
+        }
         string destinationFile = StorageWorks.Combine(text2, text + ".csv");
         // Asks before overwriting an existing template on the stand. Declining returns quietly,
         // with no message.
@@ -505,11 +513,18 @@ public class MainWindowViewModel : MainWindowWM
         // created, so repeated calls open it again each time.
         if (OperatingSystem.IsLinux())
         {
-            Process.Start(new ProcessStartInfo
+            try
             {
-                FileName = helpFilePath,
-                UseShellExecute = true
-            });
+                Process.Start(new ProcessStartInfo
+                {
+                    FileName = helpFilePath,
+                    UseShellExecute = true
+                });
+            }
+            catch (Exception ex)
+            {
+                await _messageDialogService.ShowErrorAsync("Справка", "Не удалось открыть файл справки:\n" + ex.Message);
+            }
             return;
         }
 

@@ -37,8 +37,8 @@ namespace SELDARIX
         private bool _isHydrating;
         private bool _isVibrOn;
         /// <summary>
-        /// The field default is used for the first frequency sent on connect; the 796 fallback in
-        /// LoadDeviceSettings only applies if the user has cleared the field.
+        /// The field default is used for the first frequency sent on connect; the same 79.6 fallback
+        /// in LoadDeviceSettings only applies if the user has cleared the field.
         /// </summary>
         private decimal? _frequency = 79.60m;
         private decimal? _amplitude = 5m;
@@ -387,6 +387,7 @@ namespace SELDARIX
             catch (Exception ex)
             {
                 StopPolling();
+                _seldaRix.Disconnect_NoExcept();
                 IsConnected = false;
                 IsVibrOn = false;
                 FixedValueText = "-";
@@ -447,7 +448,7 @@ namespace SELDARIX
                 _isHydrating = false;
             }
 
-            _seldaRix.SetFreq((double)(Frequency ?? 796m));
+            _seldaRix.SetFreq((double)(Frequency ?? 79.6m));
             _seldaRix.SetAmpl((double)(Amplitude ?? 5m), GetAmplitudeMultiplier());
         }
 

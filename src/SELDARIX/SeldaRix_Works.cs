@@ -316,8 +316,9 @@ namespace SELDARIX
 
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
 
-            int ctrlReg = ReferenceUsbDevice.ReadControlRegister();
-            Store_LastElapsedMilliseconds();
+            int ctrlReg;
+            try { ctrlReg = ReferenceUsbDevice.ReadControlRegister(); }
+            finally { Store_LastElapsedMilliseconds(); }
 
             seldaRixSettings.Detector = DetectorValues.Unknown;
             foreach (KeyValuePair<DetectorValues, int> item in ControlRegister_DetectorValues)
@@ -383,8 +384,9 @@ namespace SELDARIX
         {
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
 
-            int ctrlReg = ReferenceUsbDevice.ReadControlRegister();
-            Store_LastElapsedMilliseconds();
+            int ctrlReg;
+            try { ctrlReg = ReferenceUsbDevice.ReadControlRegister(); }
+            finally { Store_LastElapsedMilliseconds(); }
 
             if (ControlRegister_DetectorValues.ContainsKey(settings.Detector))
             {
@@ -439,8 +441,8 @@ namespace SELDARIX
             // A second wait is needed because the read above counts as a device operation. The
             // write must keep the same minimum gap after it.
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
-            ReferenceUsbDevice.SetControlRegister(ctrlReg);
-            Store_LastElapsedMilliseconds();
+            try { ReferenceUsbDevice.SetControlRegister(ctrlReg); }
+            finally { Store_LastElapsedMilliseconds(); }
         }
 
 
@@ -482,8 +484,8 @@ namespace SELDARIX
         public void SetFreq(double freq)
         {
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
-            ReferenceUsbDevice.SetFreq(freq);
-            Store_LastElapsedMilliseconds();
+            try { ReferenceUsbDevice.SetFreq(freq); }
+            finally { Store_LastElapsedMilliseconds(); }
         }
 
 
@@ -494,8 +496,8 @@ namespace SELDARIX
         public void SetAmpl(double ampl, int mul_value)
         {
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
-            ReferenceUsbDevice.SetAmpl(ampl, mul_value);
-            Store_LastElapsedMilliseconds();
+            try { ReferenceUsbDevice.SetAmpl(ampl, mul_value); }
+            finally { Store_LastElapsedMilliseconds(); }
         }
 
 
@@ -505,8 +507,9 @@ namespace SELDARIX
         public double ReadFixedValue(int mul_value)
         {
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
-            double res = ReferenceUsbDevice.ReadFixed(mul_value);
-            Store_LastElapsedMilliseconds();
+            double res;
+            try { res = ReferenceUsbDevice.ReadFixed(mul_value); }
+            finally { Store_LastElapsedMilliseconds(); }
 
             return res;
         }
@@ -519,8 +522,9 @@ namespace SELDARIX
         public int ReadCompositeFixedValue()
         {
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
-            int res = ReferenceUsbDevice.ReadCompositeFixedValue();
-            Store_LastElapsedMilliseconds();
+            int res;
+            try { res = ReferenceUsbDevice.ReadCompositeFixedValue(); }
+            finally { Store_LastElapsedMilliseconds(); }
 
             return res;
         }
@@ -532,8 +536,9 @@ namespace SELDARIX
         public double ReadFreq()
         {
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
-            double res = ReferenceUsbDevice.ReadFreq();
-            Store_LastElapsedMilliseconds();
+            double res;
+            try { res = ReferenceUsbDevice.ReadFreq(); }
+            finally { Store_LastElapsedMilliseconds(); }
 
             return res;
         }
@@ -545,8 +550,9 @@ namespace SELDARIX
         public double ReadMeasured()
         {
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
-            double res = ReferenceUsbDevice.ReadMeasure();
-            Store_LastElapsedMilliseconds();
+            double res;
+            try { res = ReferenceUsbDevice.ReadMeasure(); }
+            finally { Store_LastElapsedMilliseconds(); }
 
             return res;
         }
@@ -580,7 +586,7 @@ namespace SELDARIX
 
                     ++successfulReadenValuesCount;
                 }
-                catch { }
+                catch { Store_LastElapsedMilliseconds(); }
             }
 
             if (successfulReadenValuesCount == ReadMeasureAveragesCount)
@@ -620,7 +626,7 @@ namespace SELDARIX
 
                     ++successfulReadenValuesCount;
                 }
-                catch { }
+                catch { Store_LastElapsedMilliseconds(); }
             }
 
             if (successfulReadenValuesCount == ReadMeasureAveragesCount)
@@ -685,8 +691,9 @@ namespace SELDARIX
         private bool IsVibrReallyOn()
         {
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
-            bool res = ReferenceUsbDevice.IsVibrReallyOn();
-            Store_LastElapsedMilliseconds();
+            bool res;
+            try { res = ReferenceUsbDevice.IsVibrReallyOn(); }
+            finally { Store_LastElapsedMilliseconds(); }
 
             return res;
         }
@@ -697,15 +704,15 @@ namespace SELDARIX
         public void ToggleVibrOnOff()
         {
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
-            ReferenceUsbDevice.ToggleVibrStartStop();
-            Store_LastElapsedMilliseconds();
+            try { ReferenceUsbDevice.ToggleVibrStartStop(); }
+            finally { Store_LastElapsedMilliseconds(); }
         }
 
         public void PressKey(bool trueUp_falseDown)
         {
             Wait_IfNeed_WithDoEvents(DefaultBeforeInstruction_DelayMs);
-            ReferenceUsbDevice.PressKey(trueUp_falseDown);
-            Store_LastElapsedMilliseconds();
+            try { ReferenceUsbDevice.PressKey(trueUp_falseDown); }
+            finally { Store_LastElapsedMilliseconds(); }
         }
 
         public void Disconnect_NoExcept()

@@ -218,6 +218,7 @@ namespace SELDARIX
             {
                 _calibration = value;
                 OnPropertyChanged();
+                OnPropertyChanged(nameof(Verif));
             }
         }
 

@@ -128,7 +128,7 @@ namespace SELDARIX
         private string? GetSeldaRixDrivePath_Old_Windows()
         {
             //fallback если есть проблемы с System.IO.DriveInfo.GetDrives в Windows
-            for (char ch = 'a'; ch < 'z'; ch++)
+            for (char ch = 'a'; ch <= 'z'; ch++)
             {
                 try
                 {

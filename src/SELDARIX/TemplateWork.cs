@@ -240,6 +240,12 @@ namespace SELDARIX
             {
                 OnTemplateWorkRoutineEntered();
 
+                // проверка корректности tabIndex и pointIndex
+                if ((initialTab != Tab.ACH && initialTab != Tab.AFCH) || initialPoint < 0)
+                {
+                    throw new Exception("TemplateWorkController: Incorrect tabIndex = " + initialTab.ToString() + " or pointIndex = " + initialPoint.ToString());
+                }
+
                 // начальная инициализация
                 if (!IsStarted)
                 {
@@ -250,12 +256,6 @@ namespace SELDARIX
                     // Each interrupt resets this flag, so an error after a resume still stops the
                     // work unless Pause sets it again.
                     IsNeedStopOnErrorOrInterrupt = true;
-
-                    // проверка корректности tabIndex и pointIndex
-                    if ((initialTab != Tab.ACH && initialTab != Tab.AFCH) || initialPoint < 0)
-                    {
-                        throw new Exception("TemplateWorkController: Incorrect tabIndex = " + initialTab.ToString() + " or pointIndex = " + initialPoint.ToString());
-                    }
 
                     // подключение
                     SeldaRix.Connect();
@@ -406,6 +406,9 @@ namespace SELDARIX
 
         private async Task DoAmplJobAsync(int initialPoint)
         {
+            // Labels count from the point the job was asked to start at, also when the zero point
+            // below moves the loop on to point 1.
+            int labelsInitialPoint = initialPoint;
             if (MainTemplate!.ReportAmplX.Count > 0)
             {
                 SeldaRix.SetFreq(MainTemplate.ReportAmplX[0].Frequency);
@@ -462,7 +465,7 @@ namespace SELDARIX
             {
                 for (int i = initialPoint; i < MainTemplate.ReportAmplX.Count; i++)
                 {
-                    OnPointChanged(Report!, initialPoint, Tab.ACH, i);
+                    OnPointChanged(Report!, labelsInitialPoint, Tab.ACH, i);
 
                     // SetAmpl(Amplitude), TurnVibrOn() and Wait(Delay)
                     if (StandReadenParams.IsSupportsZeroAmpl)
@@ -488,7 +491,7 @@ namespace SELDARIX
 
                 // Reporting Count, one past the last index, marks the tab as finished and lets the
                 // last point receive its label.
-                OnPointChanged(Report!, initialPoint, Tab.ACH, MainTemplate.ReportAmplX.Count);
+                OnPointChanged(Report!, labelsInitialPoint, Tab.ACH, MainTemplate.ReportAmplX.Count);
             }
         }
 

@@ -60,10 +60,9 @@ namespace SELDARIX
         {
             try
             {
-                // Waits at most 2000 ms; the number of bytes read is discarded, so true also
-                // covers a timeout that read nothing.
+                // Waits at most 2000 ms; a timeout that read nothing gives false.
                 int readlen = HidDevice.ReadTimeout(inputReportBuffer, 2000);
-                return true;
+                return readlen > 0;
             }
             catch (Exception ex)
             {

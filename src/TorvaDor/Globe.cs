@@ -15,7 +15,7 @@ namespace TorvaDor
         public static List<GraphGFC> GraphGFClist = new List<GraphGFC>();
         public static reportSettings ReportSettings = new reportSettings();
         public static List<string> reportChannels = new List<string>();
-        public const string DefaultUpdatesBaseUrl = "http://updates.example/software/";
+        public const string DefaultUpdatesBaseUrl = "https://updates.example/software/";
 
         /// <summary>
         /// Marked Serializable with public fields; this shape also stores user preferences such as

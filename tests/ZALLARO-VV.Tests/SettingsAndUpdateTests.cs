@@ -44,6 +44,18 @@ public class SettingsAndUpdateTests
     }
 
     [Fact]
+    public void ChoosingVerificationAlsoUpdatesTheVerificationChoice()
+    {
+        var dialog = new SettingsViewModel(() => null, new RecordingDialogs()) { Calibration = true };
+        var changed = new List<string?>();
+        dialog.PropertyChanged += (_, e) => changed.Add(e.PropertyName);
+
+        dialog.Calibration = false;
+
+        Assert.Contains(nameof(dialog.Verif), changed);
+    }
+
+    [Fact]
     public void SettingsFileWrittenBeforeTheUpdateSettingsLoadsWithTheirDefaults()
     {
         string folder = Directory.CreateTempSubdirectory().FullName;
@@ -55,7 +67,7 @@ public class SettingsAndUpdateTests
 
         Assert.Equal("АР-40", Globe.ReportSettings.Sensor);
         Assert.True(Globe.ReportSettings.AutomaticUpdatesCheckEnabled);
-        Assert.Equal("http://updates.example/software/", Globe.ReportSettings.UpdatesBaseUrl);
+        Assert.Equal("https://updates.example/software/", Globe.ReportSettings.UpdatesBaseUrl);
     }
 
     [Theory]

@@ -256,6 +256,95 @@ public class StandTests
         Assert.Equal(Settings.ParameterValues.V, afterUnknown!.Parameter);
     }
 
+    /// <summary>The simulated stand's device, whose call named in FailNext fails once; the calls made are kept.</summary>
+    public class FailingOnceDevice : DispatchProxy
+    {
+        public ISeldaRixHidDevice Device = null!;
+        public string? FailNext;
+        public List<string> Calls { get; } = new();
+
+        protected override object? Invoke(MethodInfo? method, object?[]? args)
+        {
+            Calls.Add(method!.Name);
+            if (method.Name == FailNext)
+            {
+                FailNext = null;
+                throw new Exception("Ошибка чтения значения с вибростенда");
+            }
+            return method.Invoke(Device, args);
+        }
+    }
+
+    private sealed class FailingOnceFactory(ISeldaRixHidDevice device) : ISeldaRixHidDeviceFactory
+    {
+        public ISeldaRixHidDevice Create(int vid, int pid)
+        {
+            ((FailingOnceDevice)(object)device).Device = new SeldaRix_UsbHidDevice(vid, pid);
+            return device;
+        }
+    }
+
+    [Fact]
+    public void AFailedDeviceCallFailsOnlyItselfAndTheNextCallsWork()
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        var device = DispatchProxy.Create<ISeldaRixHidDevice, FailingOnceDevice>();
+        var failing = (FailingOnceDevice)(object)device;
+        var seldaRix = new SeldaRix_Works(new StorageWorks(true, null, folder), new FailingOnceFactory(device));
+        Exception? averagingError = null, setFreqError = null;
+        double? frequency = null;
+
+        OnUiThread(end =>
+        {
+            seldaRix.Connect();
+            seldaRix.SetFreq(80);
+            failing.FailNext = nameof(ISeldaRixHidDevice.ReadMeasure);
+            averagingError = Record.Exception(() => seldaRix.ReadMeasuredWithAveraging());
+            failing.FailNext = nameof(ISeldaRixHidDevice.SetFreq);
+            setFreqError = Record.Exception(() => seldaRix.SetFreq(160));
+            seldaRix.ReadMeasuredWithAveraging();
+            frequency = seldaRix.ReadFreq();
+            seldaRix.Disconnect_NoExcept();
+            end.Cancel();
+        });
+        Directory.Delete(folder, true);
+
+        Assert.Equal("Не удалось прочитать измеренное значение", averagingError?.Message);
+        Assert.NotNull(setFreqError);
+        Assert.Equal(80, frequency);
+    }
+
+    [Fact]
+    public void RemoteControlThatFailsToReadTheSettingsAfterConnectingClosesTheLink()
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        var device = DispatchProxy.Create<ISeldaRixHidDevice, FailingOnceDevice>();
+        var failing = (FailingOnceDevice)(object)device;
+        failing.FailNext = nameof(ISeldaRixHidDevice.ReadControlRegister);
+        var viewModel = new RemoteControlWindowViewModel(new SeldaRix_Works(new StorageWorks(true, null, folder), new FailingOnceFactory(device)), new RecordingDialogs());
+        bool connected = true;
+
+        OnUiThread(async end =>
+        {
+            connected = await viewModel.InitializeAsync();
+            end.Cancel();
+        });
+        Directory.Delete(folder, true);
+
+        Assert.False(connected);
+        Assert.Equal("Close", failing.Calls.Last());
+    }
+
+    [Fact]
+    public void ReadThatGetsNoReportIsAFailure()
+    {
+        var device = OpenDevice();
+        byte[] report = new byte[5];
+
+        Assert.False(device.readSingleReportFromDevice(ref report)); // nothing was asked
+        device.Close();
+    }
+
     [Fact]
     public void WithoutTheStandConnectingGivesTheProgramsNotFoundText()
     {
