@@ -53,7 +53,7 @@ namespace ReportGenerating
             }
             else
             {
-                SaveAmplitudeGraphScottPlot(imageFilePath, points, xAxisTitle, yAxisTitle, caption);
+                SaveAmplitudeGraphScottPlot(imageFilePath, points, xAxisTitle, yAxisTitle, caption, fileSystemService);
             }
         }
 
@@ -83,7 +83,7 @@ namespace ReportGenerating
             }
             else
             {
-                SaveFrequencyGraphScottPlot(imageFilePath, points, xAxisTitle, yAxisTitle, caption);
+                SaveFrequencyGraphScottPlot(imageFilePath, points, xAxisTitle, yAxisTitle, caption, fileSystemService);
             }
         }
 
@@ -258,9 +258,10 @@ namespace ReportGenerating
             List<GraphAmplitude> points,
             string xAxisTitle,
             string yAxisTitle,
-            string? caption)
+            string? caption,
+            IFileSystemService? fileSystemService)
         {
-            EnsureDirectory(imageFilePath);
+            EnsureDirectory(imageFilePath, fileSystemService);
 
             var plot = new Plot();
 
@@ -321,9 +322,10 @@ namespace ReportGenerating
             List<GraphGFC> points,
             string xAxisTitle,
             string yAxisTitle,
-            string? caption)
+            string? caption,
+            IFileSystemService? fileSystemService)
         {
-            EnsureDirectory(imageFilePath);
+            EnsureDirectory(imageFilePath, fileSystemService);
 
             var plot = new Plot();
 
@@ -576,7 +578,7 @@ namespace ReportGenerating
                 })
                 .ToArray());
 
-        private static void EnsureDirectory(string filePath)
+        private static void EnsureDirectory(string filePath, IFileSystemService? fileSystemService)
         {
             var directory = Path.GetDirectoryName(filePath);
 
@@ -584,7 +586,7 @@ namespace ReportGenerating
             // create.
             if (!string.IsNullOrEmpty(directory))
             {
-                Directory.CreateDirectory(directory);
+                (fileSystemService ?? new SystemFileSystemService()).CreateDirectory(directory);
             }
         }
     }

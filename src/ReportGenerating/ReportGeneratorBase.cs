@@ -378,8 +378,9 @@ namespace ReportGenerating
 		private static void GetImageNaturalSizeInMmMul100(string fullFilePath, out int widthMmMul100, out int heightMmMul100)
 		{
 			using (System.IO.FileStream fs = System.IO.File.OpenRead(fullFilePath))
+			using (var bitmap = new Avalonia.Media.Imaging.Bitmap(fs))
 			{
-				GetImageNaturalSizeInMmMul100(new Avalonia.Media.Imaging.Bitmap(fs), out widthMmMul100, out heightMmMul100);
+				GetImageNaturalSizeInMmMul100(bitmap, out widthMmMul100, out heightMmMul100);
 			}
 		}
 

@@ -177,11 +177,11 @@ namespace ReportGenerating
                     ok = false;
                     table_generator.forRedPaint.Add(new ForRedPaint(5, i));
                 }
-                // Each graph point stores the coefficient itself and not the percent value,
-                // together with the tolerance limits.
+                // Each graph point stores the percent unevenness, on the same scale as the
+                // tolerance limits stored with it.
                 Globe.GraphGFC point;
                 point.Frequency = currentReport.ReportGFCX[i].Frequency;
-                point.Value = transferCoefficient;
+                point.Value = unevennessKf;
                 point.Plus = currentReport.ReportGFCX[i].PlusNonLine;
                 point.Minus = currentReport.ReportGFCX[i].MinusNonLine;
                 Globe.GraphGFClist.Add(point);

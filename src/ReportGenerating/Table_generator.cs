@@ -92,10 +92,11 @@ namespace ReportGenerating
 			}
 
 			reachedList = currentListNumber;
-			// The returned row is just below the last table row on the last page used.
+			// The returned row is just below the last table row on the last page used; with no
+			// remainder that page is a full later page.
 			if (lists_2 > 0 || surplus_rows > 0)
 			{
-				reachedRowIndexAtList = next_lists_start_row + header_height + surplus_rows * content_row_height;
+				reachedRowIndexAtList = next_lists_start_row + header_height + (surplus_rows > 0 ? surplus_rows : rowsInOneList_2) * content_row_height;
 			}
 			else
 			{

@@ -135,6 +135,41 @@ public class ProtocolTests
         Assert.Equal(saveAsked ? "ДН-3 1005" : null, dialogs.SuggestedName);
     }
 
+    [Fact]
+    public void SpecialProtocolGraphsTheUnevennessInPercentAsItsLimits()
+    {
+        string folder = Directory.CreateTempSubdirectory().FullName;
+        var report = MakeReport(Settings.ParameterValues.A, "1006", baseAt: 159.2);
+        var generator = new ReportGenerating.ReportGeneratorSpecial(Path.Combine(folder, "ach.png"), Path.Combine(folder, "afch.png"));
+
+        generator.GenerateProtocol(DispatchProxy.Create<SpreadsheetWorks.ISpreadsheetDocument, AnyDocument>(), report, report,
+            ReportGenerating.ProtocolSettings.GetFrom(Globe.ReportSettings, 0, null, true, isUsingSpecialProtocol: true));
+        Directory.Delete(folder, true);
+
+        Assert.Equal((-4, -5, 5), (Math.Round(Globe.GraphGFClist[0].Value, 6), Globe.GraphGFClist[0].Minus, Globe.GraphGFClist[0].Plus)); // 0.96 against the base 1.0
+    }
+
+    /// <summary>A table whose rows fill the first page and one later page exactly.</summary>
+    private sealed class TwoPageTable : ReportGenerating.Table_generator
+    {
+        public TwoPageTable()
+        {
+            SpreadsheetWorksLink = DispatchProxy.Create<SpreadsheetWorks.ISpreadsheetDocument, AnyDocument>();
+            (content_last_row, next_lists_start_row, cellsCountForStdListHeight, header_height, content_row_height) = (20, 0, 25, 3, 1);
+            header_content = new string[2];
+            table_content = Enumerable.Repeat(new string[2], 8 + 18).ToArray(); // 8 rows below row 10, then 18 on a page
+            forRedPaint = new();
+        }
+    }
+
+    [Fact]
+    public void TableThatFillsItsLastPageGoesOnBelowItsLastRow()
+    {
+        new TwoPageTable().GenerateTable(false, 0, 10, 0, out int reachedList, out int reachedRow);
+
+        Assert.Equal((1, 3 + 18), (reachedList, reachedRow));
+    }
+
     /// <summary>A measurement file's content as a run fills it: X amplitudes at 159.2 Hz, X frequency response at 10 m/s².</summary>
     private static Report MakeReport(Settings.ParameterValues parameter, string sensor, double baseAt)
     {
@@ -170,6 +205,13 @@ public class ProtocolTests
     }
 
     private static int CountOf(string text, string part) => (text.Length - text.Replace(part, "").Length) / part.Length;
+
+    /// <summary>A spreadsheet that takes every call and answers with empty values.</summary>
+    public class AnyDocument : DispatchProxy
+    {
+        protected override object? Invoke(MethodInfo? targetMethod, object?[]? args) =>
+            targetMethod!.ReturnType.IsValueType && targetMethod.ReturnType != typeof(void) ? Activator.CreateInstance(targetMethod.ReturnType) : null;
+    }
 
     /// <summary>Only passed on: the file dialogs below answer in its place.</summary>
     public class NoStorageProvider : DispatchProxy
