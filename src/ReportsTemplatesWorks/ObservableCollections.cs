@@ -346,14 +346,14 @@ namespace ReportsTemplatesWorks
                     if ((propName == "Amplitude") && (d < 0))
                         throw new Exception(ErrorCode.LessZero.ToString());
                     // Whichever of the two is edited, both are re-read from the row and +NonLine
-                    // must be strictly greater than -NonLine. An unparsable other side counts as
-                    // 0.
+                    // must be strictly greater than -NonLine. An unparsable or empty (null) other
+                    // side counts as 0.
                     if (propName == "PlusNonLine" || propName == "MinusNonLine")//проверка что - не больше +
                     {
                         string str_plusnonline = this[row].PlusNonLine;
                         string str_minusnonline = this[row].MinusNonLine;
-                        _ = double.TryParse(str_plusnonline.Replace(',', '.'), CultureInfo.InvariantCulture, out double d_plusnonline);
-                        _ = double.TryParse(str_minusnonline.Replace(',', '.'), CultureInfo.InvariantCulture, out double d_minusnonline);
+                        _ = double.TryParse(str_plusnonline?.Replace(',', '.'), CultureInfo.InvariantCulture, out double d_plusnonline);
+                        _ = double.TryParse(str_minusnonline?.Replace(',', '.'), CultureInfo.InvariantCulture, out double d_minusnonline);
                         if (d_plusnonline <= d_minusnonline)
                             throw new Exception(ErrorCode.PlusLessMinus.ToString());
                     }

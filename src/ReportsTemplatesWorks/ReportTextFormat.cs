@@ -133,7 +133,7 @@ namespace ReportsTemplatesWorks
 
         public static string GetDelayStringValue_FromDelay(double delay)
         {
-            return (delay * 1000).ToString(CultureInfo.InvariantCulture).Replace('.', ',');
+            return Math.Round(delay * 1000).ToString(CultureInfo.InvariantCulture).Replace('.', ',');
         }
 
 

@@ -21,7 +21,7 @@ public class TemplateFileTests
         template.Parameters.CurrentICP = Settings.CurrentICPValues.I6;
         template.Parameters.Coefficient = 2.5;
         template.ReportAmplX.Add(new Measure { Frequency = 159.2, Amplitude = 10, MinusNonLine = 5, Delay = 3 });
-        template.ReportAmplX.Add(new Measure { Frequency = 159.2, Amplitude = 20, MinusNonLine = 5, Delay = 7 });
+        template.ReportAmplX.Add(new Measure { Frequency = 159.2, Amplitude = 20, MinusNonLine = 5, Delay = 16.1 });
         template.ReportGFCY.Add(new Measure { Frequency = 80, Amplitude = 10, MinusNonLine = 1, PlusNonLine = 2, Tolerance = 1, Delay = 4 });
         string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".csv");
 
@@ -35,7 +35,8 @@ public class TemplateFileTests
         Assert.Equal(Settings.CurrentICPValues.I6, loaded.Parameters.CurrentICP);
         Assert.Equal(2.5, loaded.Parameters.Coefficient);
         Assert.Equal(new[] { 10.0, 20.0 }, loaded.ReportAmplX.Select(m => m.Amplitude));
-        Assert.Equal(new[] { 3.0, 7.0 }, loaded.ReportAmplX.Select(m => m.Delay));
+        Assert.Equal(new[] { 3.0, 16.1 }, loaded.ReportAmplX.Select(m => m.Delay));
+        Assert.Equal("16100", template.Parameters.Delay); // whole milliseconds, as the header is read back
         var point = Assert.Single(loaded.ReportGFCY);
         Assert.Equal((80.0, 10.0, 1.0, 2.0, 1.0), (point.Frequency, point.Amplitude, point.MinusNonLine, point.PlusNonLine, point.Tolerance));
         Assert.Empty(loaded.ReportAmplY);

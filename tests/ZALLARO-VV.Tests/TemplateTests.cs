@@ -117,8 +117,9 @@ public class TemplateTests
     [InlineData(false, 1, 0, 0, "1", "WrongFreq")]
     [InlineData(false, 2, 1, 1, "-0.1", "LessZero")]
     [InlineData(false, 0, 1, 2, "10", "PlusLessMinus")]
+    [InlineData(false, 0, 1, 3, null, "EmptyValue")] // the -NonLine cell before it takes the empty side as 0
     [InlineData(false, 0, 0, 4, "0", "WrongDelay")]
-    public void TableCheckPointsAtTheFirstWrongCell(bool ampl, int axis, int row, int col, string value, string code)
+    public void TableCheckPointsAtTheFirstWrongCell(bool ampl, int axis, int row, int col, string? value, string code)
     {
         var controls = OpenedControls();
         object item = ampl ? new[] { controls.DataGridViewAmplX, controls.DataGridViewAmplY, controls.DataGridViewAmplZ }[axis][row]
