@@ -131,7 +131,7 @@ def _text_style(obj, set_char_color=False, char_color=0, char_height=-1, set_bol
     if char_height is not None and char_height >= 0:
         obj.CharHeight = float(char_height)
     if set_bold:
-        obj.CharWeight = 175.0
+        obj.CharWeight = 150.0
     if set_italic:
         obj.CharPosture = uno.Enum("com.sun.star.awt.FontSlant", "ITALIC")
     if font_name is not None:
@@ -191,7 +191,7 @@ def _rich_text(col, row, parts):
     cursor = cell.createTextCursor()
     for i, (text, bold) in enumerate(parts):
         if i == 0 or text:
-            cursor.CharWeight = 175.0 if bold else 100.0
+            cursor.CharWeight = 150.0 if bold else 100.0
             cell.insertString(cursor, text, False)
 
 

@@ -19,6 +19,7 @@ namespace SpreadsheetWorks.PythonUnoReportGenerating
         private Process? _process;
         private StreamWriter? _stdin;
         private StreamReader? _stdout;
+        private Task<string>? _stderr;
         private bool _disposed;
 
         // ─── Diagnostic connectivity ──────────────────────────────────
@@ -553,6 +554,8 @@ namespace SpreadsheetWorks.PythonUnoReportGenerating
             _process = Process.Start(psi) ?? throw new InvalidOperationException("Process.Start вернул null");
             _stdin = _process.StandardInput;
             _stdout = _process.StandardOutput;
+            // Stderr is drained from the start, so warnings never fill its pipe and block the bridge.
+            _stderr = _process.StandardError.ReadToEndAsync();
         }
 
         private static string _FindBridgeScript()
@@ -627,9 +630,9 @@ namespace SpreadsheetWorks.PythonUnoReportGenerating
         }
 
         /// <summary>
-        /// A null line means the bridge closed stdout, usually because it crashed. Stderr is read
-        /// only then, so that the error message can include Python's output. Stderr is redirected
-        /// but never drained while the bridge runs normally.
+        /// A null line means the bridge closed stdout, usually because it crashed. Stderr, drained
+        /// in the background since the start, is shown only then, so that the error message can
+        /// include Python's output.
         /// </summary>
         private JsonElement _ReadResponse()
         {
@@ -639,7 +642,7 @@ namespace SpreadsheetWorks.PythonUnoReportGenerating
             {
                 // Try to surface stderr from the bridge to make diagnosis possible.
                 string stderrText = "";
-                try { stderrText = _process?.StandardError.ReadToEnd()?.Trim() ?? ""; } catch { }
+                try { stderrText = _stderr?.Result.Trim() ?? ""; } catch { }
                 var msg = "Python UNO bridge завершился неожиданно (stdout закрыт)";
                 if (stderrText.Length > 0) msg += "\nPython stderr:\n" + stderrText;
                 throw new InvalidOperationException(msg);
@@ -658,8 +661,10 @@ namespace SpreadsheetWorks.PythonUnoReportGenerating
             // fallback for a bridge that does not exit in time.
             try { _process?.WaitForExit(10000); } catch { }
             try { _process?.Kill(true); } catch { }
+            try { _process?.Dispose(); } catch { }
             _stdin = null;
             _stdout = null;
+            _stderr = null;
             _process = null;
         }
 

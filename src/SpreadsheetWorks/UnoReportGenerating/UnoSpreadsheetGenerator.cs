@@ -235,9 +235,9 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		}
 		private void SetCellsTextStyleToBold(unoidl.com.sun.star.beans.XPropertySet xCellsProperties)
 		{
-			// 175 is the same weight the bold-segment writers put on the text cursor, so both bold
+			// 150 is the same weight the bold-segment writers put on the text cursor, so both bold
 			// paths give the same weight.
-			xCellsProperties.setPropertyValue("CharWeight", new uno.Any((float)175)/*com.sun.star.awt.FontWeight.BOLD*/);
+			xCellsProperties.setPropertyValue("CharWeight", new uno.Any((float)150)/*com.sun.star.awt.FontWeight.BOLD*/);
 		}
 		private void SetCellsTextStyleToItalic(unoidl.com.sun.star.beans.XPropertySet xCellsProperties)
 		{
@@ -409,7 +409,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			// With no bold part the cell holds only normal-weight text.
 			if (!string.IsNullOrEmpty(boldText))
 			{
-				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)175)); //bold letters
+				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)150)); //bold letters
 				xText.insertString(xTextCursor, boldText, false);
 			}
 		}
@@ -427,7 +427,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			xText.insertString(xTextCursor, normal1 ?? "", false);
 			if (!string.IsNullOrEmpty(bold1))
 			{
-				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)175)); //bold letters
+				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)150)); //bold letters
 				xText.insertString(xTextCursor, bold1, false);
 			}
 			// Empty or null parts are skipped, so a later bold part directly follows the last one
@@ -439,7 +439,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			}
 			if (!string.IsNullOrEmpty(bold2))
 			{
-				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)175)); //bold letters
+				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)150)); //bold letters
 				xText.insertString(xTextCursor, bold2, false);
 			}
 		}
