@@ -36,7 +36,7 @@ namespace SELDARIX
         }
 
         public string Title { get { return _appInfoProvider.Title; } }
-        public string Version { get { Version ver = _appInfoProvider.Version; return $"{ver.Major}.{ver.Minor}.{ver.Build}.{ver.Revision}"; } }
+        public string Version { get { return AppInfo.GetCurrentVersionAsString(_appInfoProvider); } }
         public string Description { get { return _appInfoProvider.Description; } }
         public string ChangelogLink { get { return "https://vendor.example/software/changelog"; } }
         public string Product { get { return _appInfoProvider.Product; } }

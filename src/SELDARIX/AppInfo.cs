@@ -13,9 +13,9 @@ namespace SELDARIX
         /// </summary>
         public static IAppInfoProvider Current { get; set; } = new AssemblyAppInfoProvider();
 
-        public static string GetCurrentVersionAsString()
+        public static string GetCurrentVersionAsString(IAppInfoProvider? provider = null)
         {
-            Version ver = Current.Version;
+            Version ver = (provider ?? Current).Version;
             // Always four parts, e.g. version 1.2 prints as "1.2.-1.-1" because unset parts are
             // -1.
             return $"{ver.Major}.{ver.Minor}.{ver.Build}.{ver.Revision}";
