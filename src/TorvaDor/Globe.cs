@@ -9,7 +9,7 @@ namespace TorvaDor
     /// </summary>
     public class Globe
     {
-        public static float deviceVersion = (float)1.3;
+        public static float deviceVersion = 1.3f;
         public static int Num = 0;
         public static List<GraphAmplitude> GraphAmpl = new List<GraphAmplitude>();
         public static List<GraphGFC> GraphGFClist = new List<GraphGFC>();
