@@ -114,7 +114,7 @@ namespace SELDARIX
                 _report.Parameters.UseBasePointCoeff = true;
                 // In base-point mode the coefficient is overwritten with this fixed value instead
                 // of the user's text.
-                _report.Parameters.Coefficient = -100500;
+                _report.Parameters.Coefficient = Template.CoeffValueWhenBasePointUsing;
             }
             else
             {

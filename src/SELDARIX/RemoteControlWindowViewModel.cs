@@ -448,7 +448,7 @@ namespace SELDARIX
                 _isHydrating = false;
             }
 
-            _seldaRix.SetFreq((double)(Frequency ?? 79.6m));
+            _seldaRix.SetFreq((double)(Frequency ?? ReportsTemplatesWorks.Validation.DefaultFreqValue));
             _seldaRix.SetAmpl((double)(Amplitude ?? 5m), GetAmplitudeMultiplier());
         }
 

@@ -297,7 +297,7 @@ namespace SELDARIX
         public double HeaderPreviewCanvasHeight => 1800;
 
         // Text area width: 32 cols when no image, 22 cols when image is present
-        public double HeaderPreviewTextAreaWidth => (_useHeaderImage ? HeaderTextWithImageColsCount : HeaderTotalColsCount) * 500;
+        public double HeaderPreviewTextAreaWidth => (_useHeaderImage ? HeaderTextWithImageColsCount : HeaderTotalColsCount) * ProtocolSettings.StandardProtocolCellWidthMmMul100;
 
         // Text alignment: Left when image is present, Center otherwise
         public Avalonia.Media.TextAlignment HeaderPreviewTextAlignment =>
@@ -615,7 +615,7 @@ namespace SELDARIX
             // For example, a fitted width of 4000 gives a left edge of 16000 - 4000 = 12000, flush
             // with the right side.
             _headerPreviewImageLeft = canvasWidthMm - widthMm; // Right edge
-            _headerPreviewImageTop = 43;
+            _headerPreviewImageTop = ReportGeneratorBase.HeaderImageVerticalOffsetMmMul100;
         }
 
         private async Task CheckUpdatesAsync()
