@@ -113,12 +113,12 @@ public class UpdateService
 
         try
         {
-            string json = await _httpClient.GetStringAsync(versionUrl, cancellationToken);
-            json = json.Trim();
-            if (json.StartsWith("v", StringComparison.OrdinalIgnoreCase))
-                json = json.Substring(1);
+            string versionText = await _httpClient.GetStringAsync(versionUrl, cancellationToken);
+            versionText = versionText.Trim();
+            if (versionText.StartsWith("v", StringComparison.OrdinalIgnoreCase))
+                versionText = versionText.Substring(1);
 
-            int[] versionParts = Array.ConvertAll(json.Split('.'), s => int.Parse(s));
+            int[] versionParts = Array.ConvertAll(versionText.Split('.'), s => int.Parse(s));
             Version remoteVersion = new(versionParts[0], versionParts[1], versionParts[2], versionParts[3]);
             bool hasInfoAboutNewVersion = remoteVersion > _appInfoProvider.Version;
 
