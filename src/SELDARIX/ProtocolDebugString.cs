@@ -12,10 +12,10 @@ namespace SELDARIX
         private int StandFirmwareVersion { get; set; }
         private bool IsGeneratorOpenOffice { get; set; }
 
-        public ProtocolDebugString(bool isFileGeneratorIsARM, string? masuringArmString, int standFirmwareVersion, string? genArmString, bool isGeneratorOpenOffice)
+        public ProtocolDebugString(bool isFileGeneratorIsARM, string? measuringArmString, int standFirmwareVersion, string? genArmString, bool isGeneratorOpenOffice)
         {
             this.IsFileGeneratorIsARM = isFileGeneratorIsARM;
-            this.MeasuringArmString = masuringArmString;
+            this.MeasuringArmString = measuringArmString;
             this.StandFirmwareVersion = standFirmwareVersion;
             this.GenArmString = genArmString;
             this.IsGeneratorOpenOffice = isGeneratorOpenOffice;
