@@ -19,7 +19,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		/// Colour 0, inner line width 35 (1/100 mm), no outer line and no distance, so a single
 		/// thin line. Ranges get this when no BorderLine is passed.
 		/// </summary>
-		private unoidl.com.sun.star.table.BorderLine _defaultBorderLine = new unoidl.com.sun.star.table.BorderLine(0, unchecked ((short)(35)), (short)0, (short)0);
+		private unoidl.com.sun.star.table.BorderLine _defaultBorderLine = new unoidl.com.sun.star.table.BorderLine(0, 35, 0, 0);
 
 		/// <summary>
 		/// Margins are in 1/100 mm, as the other sizes. They and the paper go to the page style of
@@ -67,7 +67,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 				// When pageHeight <= 0 there is one band and sr is 0, so the band spans every row.
 				int er = pageHeight > 0 ? System.Math.Min(sr + pageHeight - 1, endRow) : endRow;
 				ranges[i] = new unoidl.com.sun.star.table.CellRangeAddress(
-					(short)0, 0, sr, endColumn, er);
+					0, 0, sr, endColumn, er);
 			}
 
 			// Replaces any print areas already set on the sheet, in band order.
@@ -223,21 +223,21 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		}
 		private void SetCellsCharColor(unoidl.com.sun.star.beans.XPropertySet xCellsProperties, int color)
 		{
-			xCellsProperties.setPropertyValue("CharColor", new uno.Any((int)color));
+			xCellsProperties.setPropertyValue("CharColor", new uno.Any(color));
 		}
 		private void SetCellsCharHeight(unoidl.com.sun.star.beans.XPropertySet xCellsProperties, float height)
 		{
-			xCellsProperties.setPropertyValue("CharHeight", new uno.Any((float)height));
+			xCellsProperties.setPropertyValue("CharHeight", new uno.Any(height));
 		}
 		private void SetCellsBackColor(unoidl.com.sun.star.beans.XPropertySet xCellsProperties, int color)
 		{
-			xCellsProperties.setPropertyValue("CellBackColor", new uno.Any((int)color));
+			xCellsProperties.setPropertyValue("CellBackColor", new uno.Any(color));
 		}
 		private void SetCellsTextStyleToBold(unoidl.com.sun.star.beans.XPropertySet xCellsProperties)
 		{
 			// 150 is the same weight the bold-segment writers put on the text cursor, so both bold
 			// paths give the same weight.
-			xCellsProperties.setPropertyValue("CharWeight", new uno.Any((float)150)/*com.sun.star.awt.FontWeight.BOLD*/);
+			xCellsProperties.setPropertyValue("CharWeight", new uno.Any(150f)/*com.sun.star.awt.FontWeight.BOLD*/);
 		}
 		private void SetCellsTextStyleToItalic(unoidl.com.sun.star.beans.XPropertySet xCellsProperties)
 		{
@@ -249,7 +249,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		}
 		private void SetCellsTextWrapping(unoidl.com.sun.star.beans.XPropertySet xCellsProperties, bool wrap)
 		{
-			xCellsProperties.setPropertyValue("IsTextWrapped", new uno.Any((bool)true));
+			xCellsProperties.setPropertyValue("IsTextWrapped", new uno.Any(true));
 		}
 		private void SetCellsTextHoriJustify(unoidl.com.sun.star.beans.XPropertySet xCellsProperties, unoidl.com.sun.star.table.CellHoriJustify horiJustify)
 		{
@@ -269,7 +269,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			int intIndex = _xNumberFormats.queryKey(numberFormat, _currentLocale, false);
 			if (intIndex != -1)
 			{
-				xCellsProperties.setPropertyValue("NumberFormat", new uno.Any((int)intIndex));
+				xCellsProperties.setPropertyValue("NumberFormat", new uno.Any(intIndex));
 			}
 		}
 
@@ -278,7 +278,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		/// flags apply only when all three are false. The fill is applied independently of the
 		/// border choice.
 		/// </summary>
-		private void SetStyleOfCellsBorderFilling(unoidl.com.sun.star.beans.XPropertySet xCellsProperties, BorderLine lineStyle = null, bool isNoneBorders = false, bool isAllOuterBorders = false, bool isAllBorders = false, bool lb = false, bool rb = false, bool tb = false, bool bb = false, bool ivb = false, bool ihb = false, bool isNeedToFill = false, int fillColor = (int)0x00FFFFFF)
+		private void SetStyleOfCellsBorderFilling(unoidl.com.sun.star.beans.XPropertySet xCellsProperties, BorderLine lineStyle = null, bool isNoneBorders = false, bool isAllOuterBorders = false, bool isAllBorders = false, bool lb = false, bool rb = false, bool tb = false, bool bb = false, bool ivb = false, bool ihb = false, bool isNeedToFill = false, int fillColor = 0x00FFFFFF)
 		{
             unoidl.com.sun.star.table.BorderLine lineAttributes;
 			if (lineStyle != null)
@@ -286,7 +286,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 				// The width scales with the weight, for example weight 2 gives 70. The unchecked
 				// cast wraps to a negative short once 35 * weight exceeds 32767, which happens
 				// above weight 936.
-				lineAttributes = new unoidl.com.sun.star.table.BorderLine(lineStyle.Color, unchecked((short)((35) * (int)lineStyle.BorderWeight)), (short)0, (short)0);
+				lineAttributes = new unoidl.com.sun.star.table.BorderLine(lineStyle.Color, unchecked((short)(35 * (int)lineStyle.BorderWeight)), 0, 0);
 			}
 			else
 			{
@@ -318,7 +318,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		/// alone.
 		/// </summary>
 		private void SetStyleOfCellsText(unoidl.com.sun.star.beans.XPropertySet xCellsProperties, 
-			bool setCharColor = false, int charColor = (int)0x00000000, float charHeight = -1f,
+			bool setCharColor = false, int charColor = 0x00000000, float charHeight = -1f,
 			bool setBold = false, bool setItalic = false, string setFontName = null, bool setWrap = false,
 			unoidl.com.sun.star.table.CellHoriJustify setHoriJustify = unoidl.com.sun.star.table.CellHoriJustify.STANDARD,
 			unoidl.com.sun.star.table.CellVertJustify setVertJustify = unoidl.com.sun.star.table.CellVertJustify.STANDARD,
@@ -386,7 +386,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			unoidl.com.sun.star.table.XCell xcell = this.GetCellByName(cellCol, cellRow);
 			unoidl.com.sun.star.beans.XPropertySet xProper = (unoidl.com.sun.star.beans.XPropertySet)xcell;
 			// Applies the default font and height with vertical centring before the text goes in.
-			this.SetStyleOfCellsText(xProper, setNumberFormat: null, setCharColor: false, charColor: (int)0x00000000, charHeight: this.DefaultFontHeight, setBold: false, setItalic: false, setFontName: this.DefaultFontName, setWrap: false, setHoriJustify: unoidl.com.sun.star.table.CellHoriJustify.STANDARD, setVertJustify: unoidl.com.sun.star.table.CellVertJustify.CENTER);
+			this.SetStyleOfCellsText(xProper, setNumberFormat: null, setCharColor: false, charColor: 0x00000000, charHeight: this.DefaultFontHeight, setBold: false, setItalic: false, setFontName: this.DefaultFontName, setWrap: false, setHoriJustify: unoidl.com.sun.star.table.CellHoriJustify.STANDARD, setVertJustify: unoidl.com.sun.star.table.CellVertJustify.CENTER);
 			xcell.setFormula(cellText);
 		}
 		public void JustSetCellTextOnVCenterWithBoldSuffix(string cellCol, int cellRow, string normalText, string boldText)
@@ -399,17 +399,17 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			unoidl.com.sun.star.beans.XPropertySet xProper = (unoidl.com.sun.star.beans.XPropertySet)xcell;
 			// The cell style goes first. The runs inserted below then take their weight from the
 			// cursor, which overrides the cell's weight for those characters.
-			this.SetStyleOfCellsText(xProper, setNumberFormat: null, setCharColor: false, charColor: (int)0x00000000, charHeight: this.DefaultFontHeight, setBold: false, setItalic: false, setFontName: this.DefaultFontName, setWrap: false, setHoriJustify: unoidl.com.sun.star.table.CellHoriJustify.STANDARD, setVertJustify: unoidl.com.sun.star.table.CellVertJustify.CENTER);
+			this.SetStyleOfCellsText(xProper, setNumberFormat: null, setCharColor: false, charColor: 0x00000000, charHeight: this.DefaultFontHeight, setBold: false, setItalic: false, setFontName: this.DefaultFontName, setWrap: false, setHoriJustify: unoidl.com.sun.star.table.CellHoriJustify.STANDARD, setVertJustify: unoidl.com.sun.star.table.CellVertJustify.CENTER);
 			// The weight must be set on the cursor before each insert. Insertion appends at the
 			// cursor, and the cursor then sits after the new text, so each run keeps the weight
 			// set just before it.
-			xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)100)); //normal letters
+			xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), 100f)); //normal letters
 			// A null normal part becomes an empty insert, so the bold part still follows in order.
 			xText.insertString(xTextCursor, normalText ?? "", false);
 			// With no bold part the cell holds only normal-weight text.
 			if (!string.IsNullOrEmpty(boldText))
 			{
-				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)150)); //bold letters
+				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), 150f)); //bold letters
 				xText.insertString(xTextCursor, boldText, false);
 			}
 		}
@@ -420,26 +420,26 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			unoidl.com.sun.star.text.XTextCursor xTextCursor = xText.createTextCursor();
 			unoidl.com.sun.star.beans.XPropertySet xp = (unoidl.com.sun.star.beans.XPropertySet)xTextCursor;
 			unoidl.com.sun.star.beans.XPropertySet xProper = (unoidl.com.sun.star.beans.XPropertySet)xcell;
-			this.SetStyleOfCellsText(xProper, setNumberFormat: null, setCharColor: false, charColor: (int)0x00000000, charHeight: this.DefaultFontHeight, setBold: false, setItalic: false, setFontName: this.DefaultFontName, setWrap: false, setHoriJustify: unoidl.com.sun.star.table.CellHoriJustify.STANDARD, setVertJustify: unoidl.com.sun.star.table.CellVertJustify.CENTER);
+			this.SetStyleOfCellsText(xProper, setNumberFormat: null, setCharColor: false, charColor: 0x00000000, charHeight: this.DefaultFontHeight, setBold: false, setItalic: false, setFontName: this.DefaultFontName, setWrap: false, setHoriJustify: unoidl.com.sun.star.table.CellHoriJustify.STANDARD, setVertJustify: unoidl.com.sun.star.table.CellVertJustify.CENTER);
 			// Same rule as above: each run's weight is set on the cursor just before it is
 			// inserted.
-			xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)100)); //normal letters
+			xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), 100f)); //normal letters
 			xText.insertString(xTextCursor, normal1 ?? "", false);
 			if (!string.IsNullOrEmpty(bold1))
 			{
-				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)150)); //bold letters
+				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), 150f)); //bold letters
 				xText.insertString(xTextCursor, bold1, false);
 			}
 			// Empty or null parts are skipped, so a later bold part directly follows the last one
 			// written.
 			if (!string.IsNullOrEmpty(normal2))
 			{
-				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)100)); //normal letters
+				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), 100f)); //normal letters
 				xText.insertString(xTextCursor, normal2, false);
 			}
 			if (!string.IsNullOrEmpty(bold2))
 			{
-				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), (float)150)); //bold letters
+				xp.setPropertyValue("CharWeight", new uno.Any(typeof(float), 150f)); //bold letters
 				xText.insertString(xTextCursor, bold2, false);
 			}
 		}
@@ -450,9 +450,9 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			// area.
 			this.MergeRange(xCellRange);
 			unoidl.com.sun.star.beans.XPropertySet xProper = (unoidl.com.sun.star.beans.XPropertySet)xCellRange;
-			this.SetStyleOfCellsText(xProper, setNumberFormat: null, setCharColor: false, charColor: (int)0x00000000, charHeight: this.DefaultFontHeight, setBold: false, setItalic: false, setFontName: this.DefaultFontName, setWrap: false, setHoriJustify: unoidl.com.sun.star.table.CellHoriJustify.CENTER, setVertJustify: unoidl.com.sun.star.table.CellVertJustify.CENTER);
+			this.SetStyleOfCellsText(xProper, setNumberFormat: null, setCharColor: false, charColor: 0x00000000, charHeight: this.DefaultFontHeight, setBold: false, setItalic: false, setFontName: this.DefaultFontName, setWrap: false, setHoriJustify: unoidl.com.sun.star.table.CellHoriJustify.CENTER, setVertJustify: unoidl.com.sun.star.table.CellVertJustify.CENTER);
 			// Only the bottom line is valid, which draws an underline across the merged range.
-			this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, isNoneBorders: false, isAllOuterBorders: false, isAllBorders: false, lb: false, rb: false, tb: false, bb: true, ivb: false, ihb: false, isNeedToFill: false, fillColor: (int)0x00FFFFFF);
+			this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, isNoneBorders: false, isAllOuterBorders: false, isAllBorders: false, lb: false, rb: false, tb: false, bb: true, ivb: false, ihb: false, isNeedToFill: false, fillColor: 0x00FFFFFF);
 			// Text goes into the top-left cell, the one a merge keeps visible.
 			xCellRange.getCellByPosition(0, 0).setFormula(cellText);
 		}
@@ -464,7 +464,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			unoidl.com.sun.star.beans.XPropertySet xProper = (unoidl.com.sun.star.beans.XPropertySet)xCellRange;
 			// Positional arguments: wrap comes from the caller. The number format is left
 			// unchanged.
-			this.SetStyleOfCellsText(xProper, false, (int)0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, wrap, (unoidl.com.sun.star.table.CellHoriJustify)hAlign, (unoidl.com.sun.star.table.CellVertJustify)vAlign);
+			this.SetStyleOfCellsText(xProper, false, 0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, wrap, (unoidl.com.sun.star.table.CellHoriJustify)hAlign, (unoidl.com.sun.star.table.CellVertJustify)vAlign);
 			xCellRange.getCellByPosition(0, 0).setFormula(cellText);
 		}
 		public void JustMergeIntervalAsTableCellAndSetText(string rgFirstCol, int rgFirstRow, string rgSecondCol, int rgSecondRow, string cellText)
@@ -472,10 +472,10 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			unoidl.com.sun.star.table.XCellRange xCellRange = this.GetRangeByName(rgFirstCol, rgFirstRow, rgSecondCol, rgSecondRow);
 			this.MergeRange(xCellRange);
 			unoidl.com.sun.star.beans.XPropertySet xProper = (unoidl.com.sun.star.beans.XPropertySet)xCellRange;
-			this.SetStyleOfCellsText(xProper, false, (int)0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, true, unoidl.com.sun.star.table.CellHoriJustify.CENTER, unoidl.com.sun.star.table.CellVertJustify.CENTER);
+			this.SetStyleOfCellsText(xProper, false, 0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, true, unoidl.com.sun.star.table.CellHoriJustify.CENTER, unoidl.com.sun.star.table.CellVertJustify.CENTER);
 			// Outer borders only, no inner lines and no fill, so the merged block looks like one
 			// table cell.
-			this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, true, false, false, false, false, false, false, false, false, (int)0x00FFFFFF);
+			this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, true, false, false, false, false, false, false, false, false, 0x00FFFFFF);
 			xCellRange.getCellByPosition(0, 0).setFormula(cellText);
 		}
 		/// <summary>
@@ -486,8 +486,8 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			unoidl.com.sun.star.table.XCellRange xCellRange = ((unoidl.com.sun.star.table.XCellRange)WorkingSpreadsheet).getCellRangeByPosition(rgFirstCol, rgFirstRow, rgSecondCol, rgSecondRow);
 			this.MergeRange(xCellRange);
 			unoidl.com.sun.star.beans.XPropertySet xProper = (unoidl.com.sun.star.beans.XPropertySet)xCellRange;
-			this.SetStyleOfCellsText(xProper, false, (int)0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, true, unoidl.com.sun.star.table.CellHoriJustify.CENTER, unoidl.com.sun.star.table.CellVertJustify.CENTER);
-            this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, true, false, false, false, false, false, false, false, false, (int)0x00FFFFFF);
+			this.SetStyleOfCellsText(xProper, false, 0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, true, unoidl.com.sun.star.table.CellHoriJustify.CENTER, unoidl.com.sun.star.table.CellVertJustify.CENTER);
+            this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, true, false, false, false, false, false, false, false, false, 0x00FFFFFF);
 			xCellRange.getCellByPosition(0, 0).setFormula(cellText);
 		}
 		/// <summary>
@@ -514,8 +514,8 @@ namespace SpreadsheetWorks.UnoReportGenerating
 					xCellRange = ((unoidl.com.sun.star.table.XCellRange)WorkingSpreadsheet).getCellRangeByPosition(rgFirstCol + fromColDelta, rgFirstRow, (rgFirstCol + fromColDelta) + tableRowWidthesInCells[i] - 1, (rgFirstRow + tableRowHeightInCells) - 1);
 					this.MergeRange(xCellRange);
 					unoidl.com.sun.star.beans.XPropertySet xProper = (unoidl.com.sun.star.beans.XPropertySet)xCellRange;
-					this.SetStyleOfCellsText(xProper, false, (int)0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, true, unoidl.com.sun.star.table.CellHoriJustify.CENTER, unoidl.com.sun.star.table.CellVertJustify.CENTER);
-					this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, true, false, false, false, false, false, false, false, false, (int)0x00FFFFFF);
+					this.SetStyleOfCellsText(xProper, false, 0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, true, unoidl.com.sun.star.table.CellHoriJustify.CENTER, unoidl.com.sun.star.table.CellVertJustify.CENTER);
+					this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, true, false, false, false, false, false, false, false, false, 0x00FFFFFF);
 					xCellRange.getCellByPosition(0, 0).setFormula(tableRowValues[i]);
 					fromColDelta += tableRowWidthesInCells[i];
 				}
@@ -523,7 +523,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		}
 		public void JustPrintTableRowWithNumberFormats(int rgFirstCol, int rgFirstRow, string[] tableRowValues, int[] tableRowWidthesInCells, int tableRowHeightInCells, string[] columnsNumberFormats)
 		{
-			if ((tableRowValues.Length != tableRowWidthesInCells.Length) || (tableRowValues.Length != (int)((double)columnsNumberFormats.Length)))
+			if ((tableRowValues.Length != tableRowWidthesInCells.Length) || (tableRowValues.Length != columnsNumberFormats.Length))
 			{
 				throw new System.Exception("tableRowValues.Length not corresponds tableRowWidthesInCells.Length or columnsNumberFormats.Length or isNeedRedPaint.Length!");
 			}
@@ -537,8 +537,8 @@ namespace SpreadsheetWorks.UnoReportGenerating
 					xCellRange = ((unoidl.com.sun.star.table.XCellRange)WorkingSpreadsheet).getCellRangeByPosition(rgFirstCol + fromColDelta, rgFirstRow, (rgFirstCol + fromColDelta) + tableRowWidthesInCells[i] - 1, (rgFirstRow + tableRowHeightInCells) - 1);
 					this.MergeRange(xCellRange);
 					unoidl.com.sun.star.beans.XPropertySet xProper = (unoidl.com.sun.star.beans.XPropertySet)xCellRange;
-					this.SetStyleOfCellsText(xProper, false, (int)0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, true, unoidl.com.sun.star.table.CellHoriJustify.CENTER, unoidl.com.sun.star.table.CellVertJustify.CENTER);
-					this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, true, false, false, false, false, false, false, false, false, (int)0x00FFFFFF);
+					this.SetStyleOfCellsText(xProper, false, 0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, true, unoidl.com.sun.star.table.CellHoriJustify.CENTER, unoidl.com.sun.star.table.CellVertJustify.CENTER);
+					this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, true, false, false, false, false, false, false, false, false, 0x00FFFFFF);
 					// A null format means the value is written as text, with no format applied.
 					if (columnsNumberFormats[i] != null)
 					{
@@ -586,8 +586,8 @@ namespace SpreadsheetWorks.UnoReportGenerating
 					xCellRange = ((unoidl.com.sun.star.table.XCellRange)WorkingSpreadsheet).getCellRangeByPosition(rgFirstCol + fromColDelta, rgFirstRow, (rgFirstCol + fromColDelta) + tableRowWidthesInCells[i] - 1, (rgFirstRow + tableRowHeightInCells) - 1);
 					this.MergeRange(xCellRange);
 					unoidl.com.sun.star.beans.XPropertySet xProper = (unoidl.com.sun.star.beans.XPropertySet)xCellRange;
-					this.SetStyleOfCellsText(xProper, false, (int)0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, true, unoidl.com.sun.star.table.CellHoriJustify.CENTER, unoidl.com.sun.star.table.CellVertJustify.CENTER);
-					this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, true, false, false, false, false, false, false, false, false, (int)0x00FFFFFF);
+					this.SetStyleOfCellsText(xProper, false, 0x00000000, this.DefaultFontHeight, false, false, this.DefaultFontName, true, unoidl.com.sun.star.table.CellHoriJustify.CENTER, unoidl.com.sun.star.table.CellVertJustify.CENTER);
+					this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, true, false, false, false, false, false, false, false, false, 0x00FFFFFF);
 					if (columnsNumberFormats[i] != null)
 					{
 						this.SetCellNumberFormatString((unoidl.com.sun.star.beans.XPropertySet)xCellRange, columnsNumberFormats[i]);
@@ -610,9 +610,9 @@ namespace SpreadsheetWorks.UnoReportGenerating
 					{
 						// Every border flag is false and only the fill is requested, giving a
 						// 0xFF0000 background.
-						this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, false, false, false, false, false, false, false, false, true, (int)0x00FF0000);
+						this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)xCellRange, null, false, false, false, false, false, false, false, false, false, true, 0x00FF0000);
 						// White text keeps the value readable on the red fill.
-						this.SetCellsCharColor((unoidl.com.sun.star.beans.XPropertySet)xCellRange, (int)0x00FFFFFF);
+						this.SetCellsCharColor((unoidl.com.sun.star.beans.XPropertySet)xCellRange, 0x00FFFFFF);
 					}
 					fromColDelta += tableRowWidthesInCells[i];
 				}
@@ -622,7 +622,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		/// Formats the range without merging it or writing any values.
 		/// </summary>
 		public void JustSetRangeTextStyle(string rgFirstCol, int rgFirstRow, string rgSecondCol, int rgSecondRow, 
-			bool setCharColor = false, int charColor = (int)0x00000000, float charHeight = -1f,
+			bool setCharColor = false, int charColor = 0x00000000, float charHeight = -1f,
 			bool setBold = false, bool setItalic = false, string setFontName = null, bool setWrap = false,
 			CellHoriJustify setHoriJustify = CellHoriJustify.STANDARD,
 			CellVertJustify setVertJustify = CellVertJustify.STANDARD,
@@ -633,7 +633,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			this.SetStyleOfCellsText((unoidl.com.sun.star.beans.XPropertySet)xCellRange, setCharColor, charColor, charHeight, setBold, setItalic, setFontName, setWrap, (unoidl.com.sun.star.table.CellHoriJustify)setHoriJustify, (unoidl.com.sun.star.table.CellVertJustify)setVertJustify, setNumberFormat);
 		}
 		public void JustSetRangeTextStyle(int rgFirstCol, int rgFirstRow, int rgSecondCol, int rgSecondRow,
-			bool setCharColor = false, int charColor = (int)0x00000000, float charHeight = -1f,
+			bool setCharColor = false, int charColor = 0x00000000, float charHeight = -1f,
 			bool setBold = false, bool setItalic = false, string setFontName = null, bool setWrap = false,
 			CellHoriJustify setHoriJustify = CellHoriJustify.STANDARD,
 			CellVertJustify setVertJustify = CellVertJustify.STANDARD,
@@ -650,7 +650,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			bool isNoneBorders = false, bool isAllOuterBorders = false, bool isAllBorders = false,
 			bool lb = false, bool rb = false, bool tb = false, bool bb = false, //Left, Right, Top, Bottom
 			bool ivb = false, bool ihb = false,  //Vertical, Horisontal
-			bool isNeedToFill = false, int fillColor = (int)0x00FFFFFF
+			bool isNeedToFill = false, int fillColor = 0x00FFFFFF
 			)
 		{
 			unoidl.com.sun.star.table.XCellRange xCellRange = this.GetRangeByName(rgFirstCol, rgFirstRow, rgSecondCol, rgSecondRow);
@@ -661,7 +661,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			bool isNoneBorders = false, bool isAllOuterBorders = false, bool isAllBorders = false,
 			bool lb = false, bool rb = false, bool tb = false, bool bb = false, //Left, Right, Top, Bottom
 			bool ivb = false, bool ihb = false,  //Vertical, Horisontal
-			bool isNeedToFill = false, int fillColor = (int)0x00FFFFFF
+			bool isNeedToFill = false, int fillColor = 0x00FFFFFF
 			)
 		{
 			this.SetStyleOfCellsBorderFilling((unoidl.com.sun.star.beans.XPropertySet)((unoidl.com.sun.star.table.XCellRange)WorkingSpreadsheet).getCellRangeByPosition(rgFirstCol, rgFirstRow, rgSecondCol, rgSecondRow), 
