@@ -705,9 +705,9 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		private void SetDocumentZoom(int zoomValue)
 		{
 			unoidl.com.sun.star.beans.PropertyValue[] args = new unoidl.com.sun.star.beans.PropertyValue[1];
-			args[(0)] = new unoidl.com.sun.star.beans.PropertyValue();
-			args[(0)].Name = "ZoomSlider.CurrentZoom";
-			args[(0)].Value = new uno.Any(zoomValue);
+			args[0] = new unoidl.com.sun.star.beans.PropertyValue();
+			args[0].Name = "ZoomSlider.CurrentZoom";
+			args[0].Value = new uno.Any(zoomValue);
 			this.DispatchHelper.executeDispatch(DispatchProvider, ".uno:ZoomSlider", "", 0, args);
 		}
 		/// <summary>
