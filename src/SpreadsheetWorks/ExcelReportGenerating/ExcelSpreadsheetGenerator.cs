@@ -164,7 +164,7 @@ namespace SpreadsheetWorks.ExcelReportGenerating
 			var oldExcelWidth = 255D;
 			// MaxValue marks that no tried width reached the target.
 			var lowestWidth = double.MaxValue;
-			var lowestOldExcelWidth = (double)255;
+			var lowestOldExcelWidth = 255D;
 			
 			for (var i = 0; i < ITERATION_COUNT; i++)
 			{
@@ -262,7 +262,7 @@ namespace SpreadsheetWorks.ExcelReportGenerating
 		{
 			// The row is addressed as an A1 row reference "n:n", so cellRow here is 1-based,
 			// unlike the 0-based rowIndex of GetRowHeightMmMul100.
-			var row = (m_workSheet as _Excel._Worksheet)!.get_Range((cellRow).ToString() + ":" + (cellRow).ToString(), missing);
+			var row = m_workSheet.get_Range(cellRow.ToString() + ":" + cellRow.ToString(), missing);
 			// The value is divided by 1000 to get centimetres, as with the margins: 600 gives 0.6
 			// cm.
 			row.RowHeight = m_app.CentimetersToPoints(sizeInMmDiv100 / 1000.0);
@@ -392,7 +392,7 @@ namespace SpreadsheetWorks.ExcelReportGenerating
 		{
 				// Converts 0-based indexes to Excel's 1-based Cells indexing. The range spans both
 				// corners inclusively.
-				return (m_workSheet as _Excel._Worksheet)!.get_Range((m_workSheet as _Excel._Worksheet)!.Cells[rgFirstRow + 1, rgFirstCol + 1], (m_workSheet as _Excel._Worksheet)!.Cells[rgSecondRow + 1, rgSecondCol + 1]);
+				return m_workSheet.get_Range(m_workSheet.Cells[rgFirstRow + 1, rgFirstCol + 1], m_workSheet.Cells[rgSecondRow + 1, rgSecondCol + 1]);
 		} // end GetRangeByIndexes method
 
 		/// <summary>
@@ -406,7 +406,7 @@ namespace SpreadsheetWorks.ExcelReportGenerating
 		private _Excel.Range GetRangeByName(string rgFirstCol, int rgFirstRow, string rgSecondCol, int rgSecondRow)
 		{
 			// Builds A1 addresses such as "B" + 3 → "B3". Rows here are 1-based.
-			return (m_workSheet as _Excel._Worksheet)!.get_Range(rgFirstCol + rgFirstRow.ToString(), rgSecondCol + rgSecondRow.ToString());
+			return m_workSheet.get_Range(rgFirstCol + rgFirstRow.ToString(), rgSecondCol + rgSecondRow.ToString());
 		} // end GetRange method
 
 	    /// <summary>
@@ -418,7 +418,7 @@ namespace SpreadsheetWorks.ExcelReportGenerating
 	    private _Excel.Range GetCellByName(string col, int row)
 	    {
 	        // Excel accepts a column letter as the second Cells index. row is 1-based.
-	        return (m_workSheet as _Excel._Worksheet)!.Cells[row, col] as _Excel.Range;
+	        return m_workSheet.Cells[row, col] as _Excel.Range;
 	    } // end GetCellByName method
 
 		/// <summary>
@@ -1331,7 +1331,7 @@ namespace SpreadsheetWorks.ExcelReportGenerating
 			var hh = (float)m_app.CentimetersToPoints(height / 1000.0);
 			// The picture is embedded, not linked (link false, save true). The -1 sizes keep its
 			// native size until it is resized below.
-			var shape = (m_workSheet as _Excel._Worksheet)!.Shapes.AddPicture(fullFilepath, Microsoft.Office.Core.MsoTriState.msoFalse, 
+			var shape = m_workSheet.Shapes.AddPicture(fullFilepath, Microsoft.Office.Core.MsoTriState.msoFalse, 
 				Microsoft.Office.Core.MsoTriState.msoTrue, 0.0f, 0.0f, -1.0f, -1.0f);
 			shape.Left = left; // Присваивает свойству Left графического объекта значение x.
 			shape.Top = top; // Присваивает свойству Top графического объекта значение y.
