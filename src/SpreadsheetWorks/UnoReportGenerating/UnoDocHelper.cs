@@ -405,8 +405,7 @@ public class UnoDocHelper : IDisposable
         {
             XIndexAccess xIndexSpreadsheets = (XIndexAccess)_xDocument.getSheets();
             // An index outside the sheet range raises a UNO exception rather than returning null.
-            XSpreadsheet xSpreadsheet = (XSpreadsheet)xIndexSpreadsheets.getByIndex(nIndex).Value;
-            return xSpreadsheet;
+            return (XSpreadsheet)xIndexSpreadsheets.getByIndex(nIndex).Value;
         }
         else
             throw new Exception("Document not created");

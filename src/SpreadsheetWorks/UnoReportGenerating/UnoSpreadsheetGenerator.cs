@@ -187,8 +187,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			// Rows here are 1-based, as in sheet names. Passing a 0-based index addresses the row
 			// above.
 			sb.Append(rgFirstCol).Append(rgFirstRow).Append(":").Append(rgSecondCol).Append(rgSecondRow); //A3:F3
-			unoidl.com.sun.star.table.XCellRange xCellRange = ((unoidl.com.sun.star.table.XCellRange)WorkingSpreadsheet).getCellRangeByName(sb.ToString());
-            return xCellRange;
+			return ((unoidl.com.sun.star.table.XCellRange)WorkingSpreadsheet).getCellRangeByName(sb.ToString());
 		}
 		private unoidl.com.sun.star.table.XCell GetCellByName(string col, int row)
 		{
@@ -196,8 +195,7 @@ namespace SpreadsheetWorks.UnoReportGenerating
 			sb.Append(col).Append(row); //"A2" or "F5"
 			unoidl.com.sun.star.table.XCellRange xCellRange = ((unoidl.com.sun.star.table.XCellRange)WorkingSpreadsheet).getCellRangeByName(sb.ToString());
 			// Position (0, 0) is relative to the one-cell range, so it is the named cell.
-			unoidl.com.sun.star.table.XCell xcell = xCellRange.getCellByPosition(0, 0);
-			return xcell;
+			return xCellRange.getCellByPosition(0, 0);
 		}
 
 		private void MergeRange(unoidl.com.sun.star.table.XCellRange xCellRange)
