@@ -358,12 +358,12 @@ public class UnoDocHelper : IDisposable
     {
         // queryKey returns -1 when the format is absent; only then is it added, so a format is
         // never registered twice. The returned keys are not stored.
-        int newFormatIndex = xNumberFormats.queryKey(numberFormat, aLocale, false);
+        int formatKey = xNumberFormats.queryKey(numberFormat, aLocale, false);
 
-        if (newFormatIndex == -1)
+        if (formatKey == -1)
             return xNumberFormats.addNew(numberFormat, aLocale);
 
-        return newFormatIndex;
+        return formatKey;
     }
 
     /// <summary>
@@ -421,7 +421,7 @@ public class UnoDocHelper : IDisposable
             XSpreadsheets xSpreadsheets = _xDocument.getSheets();
             xSpreadsheets.insertNewByName(aName, nIndex);
             // The sheet is looked up by name after insertion; the result is not used.
-            XSpreadsheet xSheets = (XSpreadsheet)((XNameAccess)xSpreadsheets).getByName(aName).Value;
+            XSpreadsheet xSheet = (XSpreadsheet)((XNameAccess)xSpreadsheets).getByName(aName).Value;
         }
         else
             throw new Exception("Document not created");

@@ -264,10 +264,10 @@ namespace SpreadsheetWorks.UnoReportGenerating
 		{
 			// queryKey returns -1 when the format string is not registered for _currentLocale. In
 			// that case the cell's number format is left as it was, and nothing reports it.
-			int intIndex = _xNumberFormats.queryKey(numberFormat, _currentLocale, false);
-			if (intIndex != -1)
+			int formatKey = _xNumberFormats.queryKey(numberFormat, _currentLocale, false);
+			if (formatKey != -1)
 			{
-				xCellsProperties.setPropertyValue("NumberFormat", new uno.Any(intIndex));
+				xCellsProperties.setPropertyValue("NumberFormat", new uno.Any(formatKey));
 			}
 		}
 
