@@ -52,7 +52,7 @@ namespace ReportsTemplatesWorks
                     return Convert.ToDecimal(reportAmpl[0].Frequency, CultureInfo.InvariantCulture);
             }
             // Base frequency used when the report has no amplitude points.
-            return 79.6m;
+            return DefaultFreqValue;
         }
 
 
@@ -135,7 +135,7 @@ namespace ReportsTemplatesWorks
                         throw new Exception(ErrorCode.ParseError.ToString());
                     if (d < 0)
                         throw new Exception(ErrorCode.LessZero.ToString());
-                    if (propName == "Delay" && d < 1)
+                    if (propName == "Delay" && d < MinDelayValue)
                         throw new Exception(ErrorCode.WrongDelay.ToString());
                     return d;
             }
@@ -196,7 +196,7 @@ namespace ReportsTemplatesWorks
                     // Below 0.01 the tolerance is used as an absolute value, not a percent.
                     // Example: amplitude 0.005, coefficient 1, tolerance 0.002 gives
                     // "0,00...-...0,01".
-                    if (amplitude < 0.01) //в этом случае нельзя вычитать 1%, чтобы получить 0,99% от амплитуды, так как получится отрицательное НИЖНЕЕ значение
+                    if (amplitude < MinAmplNonZero) //в этом случае нельзя вычитать 1%, чтобы получить 0,99% от амплитуды, так как получится отрицательное НИЖНЕЕ значение
                     {
                         this[str_num].ValuesRange = (Math.Round(amplitude_withCoeff - (tolerance) + interfaceOffset, 2)).ToString("F2", CultureInfo.InvariantCulture).Replace('.', ',')
                             + "...-..." + (Math.Round(amplitude_withCoeff + tolerance + interfaceOffset, 2)).ToString("F2", CultureInfo.InvariantCulture).Replace('.', ',');
@@ -341,7 +341,7 @@ namespace ReportsTemplatesWorks
                         throw new Exception(ErrorCode.EmptyValue.ToString());
                     if (!double.TryParse(cellValue.Replace(',', '.'), CultureInfo.InvariantCulture, out double d))
                         throw new Exception(ErrorCode.ParseError.ToString());
-                    if ((propName == "Frequency") && ((d < 2) || (d > 10000)))
+                    if ((propName == "Frequency") && ((d < MinFreqValue) || (d > MaxFreqValue)))
                         throw new Exception(ErrorCode.WrongFreq.ToString());
                     if ((propName == "Amplitude") && (d < 0))
                         throw new Exception(ErrorCode.LessZero.ToString());
@@ -357,7 +357,7 @@ namespace ReportsTemplatesWorks
                         if (d_plusnonline <= d_minusnonline)
                             throw new Exception(ErrorCode.PlusLessMinus.ToString());
                     }
-                    if ((propName == "Delay") && (d < 1))
+                    if ((propName == "Delay") && (d < MinDelayValue))
                         throw new Exception(ErrorCode.WrongDelay.ToString());
                     return d;
             }
