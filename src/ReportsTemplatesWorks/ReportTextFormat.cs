@@ -127,7 +127,7 @@ namespace ReportsTemplatesWorks
         public static double GetDelay_FromDelayStringValue(string delayStringValue)
         {
             try { return Convert.ToInt32(delayStringValue, CultureInfo.InvariantCulture) / 1000.0; } //задержка в секундах
-            catch { return 5; } //задержка в секундах
+            catch { return Template.DefaultDelayValue; } //задержка в секундах
         }
 
 

@@ -398,7 +398,7 @@ namespace ReportsTemplatesWorks
                     newSettings.UseBasePointCoeff = true;
                     // In base-point mode this fixed number is stored in place of a real
                     // coefficient, and UseBasePointCoeff = true tells readers to ignore it.
-                    newSettings.Coefficient = -100500.0;
+                    newSettings.Coefficient = Template.CoeffValueWhenBasePointUsing;
                 }
                 else
                 {
@@ -413,7 +413,7 @@ namespace ReportsTemplatesWorks
                 if (reportSettings.UseBasePointCoeff)
                 {
                     newSettings.UseBasePointCoeff = true;
-                    newSettings.Coefficient = -100500.0;
+                    newSettings.Coefficient = Template.CoeffValueWhenBasePointUsing;
                 }
                 else
                 {
