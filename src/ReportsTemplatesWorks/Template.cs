@@ -207,7 +207,7 @@ namespace ReportsTemplatesWorks
                     catch
                     {
                         template.Parameters.Date = DateTime.Now;
-                        isNeedShowTimeError += 1;
+                        isNeedShowTimeError += (int)TimeErrorCode.vch;
                     }
 
                     line = file.ReadLine(); // Серийный номер
@@ -224,7 +224,7 @@ namespace ReportsTemplatesWorks
                     catch
                     {
                         template.Parameters.StandDate = DateTime.Now;
-                        isNeedShowTimeError += 2;
+                        isNeedShowTimeError += (int)TimeErrorCode.stand;
                     }
 
                     line = file.ReadLine(); // Номер виброизмерителя
