@@ -380,7 +380,7 @@ namespace ReportsTemplatesWorks
                     calibrationRow.MinusNonLine = double.Parse(this[rows].MinusNonLine.Replace(',', '.'), CultureInfo.InvariantCulture);
                     calibrationRow.PlusNonLine = double.Parse(this[rows].PlusNonLine.Replace(',', '.'), CultureInfo.InvariantCulture);
                     calibrationRow.Delay = double.Parse(this[rows].Delay.Replace(',', '.'), CultureInfo.InvariantCulture); //задержка в миллисекундах
-                    calibrationRow.Tolerance = Convert.ToBoolean(this[rows].Tolerance) ? 1 : 0; //граничная точка   
+                    calibrationRow.Tolerance = this[rows].Tolerance ? 1 : 0; //граничная точка   
                     reportGFCXYZ.Add(calibrationRow);
                 }
             }

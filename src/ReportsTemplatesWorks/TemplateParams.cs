@@ -262,7 +262,7 @@ namespace ReportsTemplatesWorks
             ComboBoxInterfaceIndex = (int)settings.Interface; // на форме меняется
             // The ICP current only means something for an ICP channel; for other channels it is
             // reset to -1 so it is not validated or saved.
-            if ((int)settings.Interface == (int)Settings.InterfaceValues.ICP)
+            if (settings.Interface == Settings.InterfaceValues.ICP)
             { ComboBoxCurrentICPIndex = (int)settings.CurrentICP; }
             else { ComboBoxCurrentICPIndex = -1; }
             ComboBoxChannelDetectorIndex = (int)settings.ChannelDetector; // на форме меняется
