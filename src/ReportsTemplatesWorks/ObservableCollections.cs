@@ -186,8 +186,7 @@ namespace ReportsTemplatesWorks
                 if (this[str_num].Amplitude != null && this[str_num].Tolerance != null)
                 {
                     double amplitude = Convert.ToDouble(this[str_num].Amplitude.Replace(',', '.'), CultureInfo.InvariantCulture);
-                    double coeff = coefficient;
-                    double amplitude_withCoeff = amplitude * coeff;
+                    double amplitude_withCoeff = amplitude * coefficient;
                     double tolerance = Convert.ToDouble(this[str_num].Tolerance.Replace(',', '.'), CultureInfo.InvariantCulture);
                     // In 4-20 mode a 4 offset shifts both bounds. Example: amplitude 10,
                     // coefficient 1.6, tolerance 5 % gives 16 ± 0.8 + 4, which is
