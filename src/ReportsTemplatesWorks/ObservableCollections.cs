@@ -179,15 +179,15 @@ namespace ReportsTemplatesWorks
         /// Fills ValuesRange as "low...-...high". Any parse failure leaves it empty instead of
         /// throwing, because this runs on every edit, including half-typed values.
         /// </summary>
-        public void RefreshMeasIntervalAt(int str_num, double coefficient, bool isInterface420)
+        public void RefreshMeasIntervalAt(int row, double coefficient, bool isInterface420)
         {
             try
             {
-                if (this[str_num].Amplitude != null && this[str_num].Tolerance != null)
+                if (this[row].Amplitude != null && this[row].Tolerance != null)
                 {
-                    double amplitude = Convert.ToDouble(this[str_num].Amplitude.Replace(',', '.'), CultureInfo.InvariantCulture);
+                    double amplitude = Convert.ToDouble(this[row].Amplitude.Replace(',', '.'), CultureInfo.InvariantCulture);
                     double amplitude_withCoeff = amplitude * coefficient;
-                    double tolerance = Convert.ToDouble(this[str_num].Tolerance.Replace(',', '.'), CultureInfo.InvariantCulture);
+                    double tolerance = Convert.ToDouble(this[row].Tolerance.Replace(',', '.'), CultureInfo.InvariantCulture);
                     // In 4-20 mode a 4 offset shifts both bounds. Example: amplitude 10,
                     // coefficient 1.6, tolerance 5 % gives 16 ± 0.8 + 4, which is
                     // "19,20...-...20,80".
@@ -197,23 +197,23 @@ namespace ReportsTemplatesWorks
                     // "0,00...-...0,01".
                     if (amplitude < MinAmplNonZero) //в этом случае нельзя вычитать 1%, чтобы получить 0,99% от амплитуды, так как получится отрицательное НИЖНЕЕ значение
                     {
-                        this[str_num].ValuesRange = (Math.Round(amplitude_withCoeff - (tolerance) + interfaceOffset, 2)).ToString("F2", CultureInfo.InvariantCulture).Replace('.', ',')
+                        this[row].ValuesRange = (Math.Round(amplitude_withCoeff - (tolerance) + interfaceOffset, 2)).ToString("F2", CultureInfo.InvariantCulture).Replace('.', ',')
                             + "...-..." + (Math.Round(amplitude_withCoeff + tolerance + interfaceOffset, 2)).ToString("F2", CultureInfo.InvariantCulture).Replace('.', ',');
                     }
                     else
                     {
-                        this[str_num].ValuesRange = (Math.Round(amplitude_withCoeff - (amplitude_withCoeff * tolerance / 100) + interfaceOffset, 2)).ToString("F2", CultureInfo.InvariantCulture).Replace('.', ',')
+                        this[row].ValuesRange = (Math.Round(amplitude_withCoeff - (amplitude_withCoeff * tolerance / 100) + interfaceOffset, 2)).ToString("F2", CultureInfo.InvariantCulture).Replace('.', ',')
                             + "...-..." + (Math.Round(amplitude_withCoeff + (amplitude_withCoeff * tolerance / 100) + interfaceOffset, 2)).ToString("F2", CultureInfo.InvariantCulture).Replace('.', ',');
                     }
                 }
                 else
                 {
-                    this[str_num].ValuesRange = "";
+                    this[row].ValuesRange = "";
                 }
             }
             catch
             {
-                this[str_num].ValuesRange = "";
+                this[row].ValuesRange = "";
             }
         }
 
