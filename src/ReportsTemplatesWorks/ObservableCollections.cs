@@ -317,7 +317,7 @@ namespace ReportsTemplatesWorks
             {
                 case 5://tolerance boolean checkbox
                     if (this[row].Tolerance)
-                        SetOnlyOneBasePointGFCX_At(row);//any point can be a base, but the user checked some point as base
+                        SetOnlyOneBasePointAt(row);//any point can be a base, but the user checked some point as base
                     break;
             }
             return;
@@ -390,7 +390,7 @@ namespace ReportsTemplatesWorks
         /// set some point (which connected with row of dataGridGFC table) as base and unset others
         /// </summary>
         /// <param name="row">point number that must be base</param>
-        protected void SetOnlyOneBasePointGFCX_At(int row)
+        protected void SetOnlyOneBasePointAt(int row)
         {
             foreach (var item in this)
             {
