@@ -83,7 +83,7 @@ namespace ReportsTemplatesWorks
         public void Get_Coefficient_IsInterface420(out double coefficient, out bool isInterface420)
         {
             coefficient = Params.GetNumericUpDownCoefficient_AsDouble();
-            isInterface420 = Params.ComboBoxInterfaceIndex == 1;
+            isInterface420 = Params.ComboBoxInterfaceIndex == (int)Settings.InterfaceValues.I420;
         }
 
         public void ValidateParams()

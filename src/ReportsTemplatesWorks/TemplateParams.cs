@@ -75,7 +75,7 @@ namespace ReportsTemplatesWorks
             }
         }
 
-        public bool IsICPChannelSelected => _ComboBoxInterfaceIndex == 0;
+        public bool IsICPChannelSelected => _ComboBoxInterfaceIndex == (int)Settings.InterfaceValues.ICP;
 
         /// <summary>
         /// Has one more item than ComboBoxDetectorItems, so a channel detector index of 3 has no
@@ -322,7 +322,7 @@ namespace ReportsTemplatesWorks
                 throw new Exception(Validation.ErrorCode.ChannelDetectorNotSet.ToString());
             #endregion
             #region Параметры измерительного канала --- Ток ICP
-            if (ComboBoxInterfaceIndex == 0 && ComboBoxCurrentICPIndex == -1) // interface == ICP
+            if (ComboBoxInterfaceIndex == (int)Settings.InterfaceValues.ICP && ComboBoxCurrentICPIndex == -1) // interface == ICP
                 throw new Exception(Validation.ErrorCode.CurrentICPNotSet.ToString());
             #endregion
 
