@@ -24,7 +24,7 @@ namespace SELDARIX
 {
     public partial class MainWindow : Window
 	{
-        #region PUBLIC
+        #region REPORTS AND PROTOCOLS
         private async Task<Report?> LoadReportFromPathAsync(string path)
         {
             int isNeedShowTimeError = 0;
