@@ -66,9 +66,9 @@ namespace SELDARIX
                         }
                         else return null;
                     }
-                    catch (Exception exGrimy)
+                    catch (Exception reloadEx)
                     {
-                        await MessageDialogService.ShowErrorAsync("Файл замеров", "Не удалось загрузить файл замеров:\n" + exGrimy.Message);
+                        await MessageDialogService.ShowErrorAsync("Файл замеров", "Не удалось загрузить файл замеров:\n" + reloadEx.Message);
                         return null;
                     }
                 }
@@ -87,8 +87,8 @@ namespace SELDARIX
         {
             bool isUsingOpenOffice;
             Exception? openOfficeException, excelException;
-            ISpreadsheetDocument? GENERATOR = TryCreateSpreadsheetDocument(out isUsingOpenOffice, out openOfficeException, out excelException);
-            if (GENERATOR == null)
+            ISpreadsheetDocument? spreadsheetDocument = TryCreateSpreadsheetDocument(out isUsingOpenOffice, out openOfficeException, out excelException);
+            if (spreadsheetDocument == null)
             {
                 // When the office suite failed with an exception, its full text (including stack)
                 // is shown; only when no exception was recorded is the generic "no office
@@ -132,7 +132,7 @@ namespace SELDARIX
                 options.VerificationDocument = !string.IsNullOrEmpty(report.Parameters.VerificationDocument) ? report.Parameters.VerificationDocument : "-";
                 options.RegistryNumber = !string.IsNullOrEmpty(report.Parameters.RegistryNumber) ? report.Parameters.RegistryNumber : "-";
             }
-            var GENERATE = new ReportGeneratorDefault(StorageWorksLink.ACHImageFilePath, StorageWorksLink.AFCHImageFilePath);
+            var reportGenerator = new ReportGeneratorDefault(StorageWorksLink.ACHImageFilePath, StorageWorksLink.AFCHImageFilePath);
 
             string tmpDir = Path.Combine(Path.GetTempPath(), "АРМ Вибростенда ТИК-ВВ");
             Directory.CreateDirectory(tmpDir);
@@ -143,19 +143,19 @@ namespace SELDARIX
 
             try
             {
-                GENERATOR.Connect_And_CreateDocument(tempXlsPath);
+                spreadsheetDocument.Connect_And_CreateDocument(tempXlsPath);
                 if (report != null)
-                    GENERATE.GenerateStandartProtocol(GENERATOR, report, options);
+                    reportGenerator.GenerateStandartProtocol(spreadsheetDocument, report, options);
                 else if (chReport != null)
-                    GENERATE.GenerateThroughChannelProtocol(GENERATOR, chReport, options);
+                    reportGenerator.GenerateThroughChannelProtocol(spreadsheetDocument, chReport, options);
                 else
                     throw new InvalidOperationException("Нет данных для генерации протокола.");
-                GENERATOR.ExportToPdf(outputPath);
+                spreadsheetDocument.ExportToPdf(outputPath);
                 // The PDF is exported before the temporary spreadsheet is saved; the finally block
                 // closes the document and deletes the temporary .xls whether generation succeeded
                 // or not, and errors from either cleanup step are swallowed so they cannot hide
                 // the original error.
-                GENERATOR.SaveDocument();
+                spreadsheetDocument.SaveDocument();
             }
             catch (Exception ex)
             {
@@ -164,7 +164,7 @@ namespace SELDARIX
             }
             finally
             {
-                try { GENERATOR.CloseDocument(); } catch { }
+                try { spreadsheetDocument.CloseDocument(); } catch { }
                 try { if (File.Exists(tempXlsPath)) File.Delete(tempXlsPath); } catch { }
             }
 
