@@ -86,14 +86,14 @@ namespace SELDARIX
                              string suggestedFileName)
         {
             bool isUsingOpenOffice;
-            Exception? openOfficeException, excelException;
-            ISpreadsheetDocument? spreadsheetDocument = TryCreateSpreadsheetDocument(out isUsingOpenOffice, out openOfficeException, out excelException);
+            Exception? exception, unoFallbackException;
+            ISpreadsheetDocument? spreadsheetDocument = TryCreateSpreadsheetDocument(out isUsingOpenOffice, out exception, out unoFallbackException);
             if (spreadsheetDocument == null)
             {
                 // When the office suite failed with an exception, its full text (including stack)
                 // is shown; only when no exception was recorded is the generic "no office
-                // application" message used. The Excel exception is not shown.
-                var msg = openOfficeException != null ? openOfficeException.ToString()
+                // application" message used. The UNO fallback exception is not shown.
+                var msg = exception != null ? exception.ToString()
                                                       : "Не удалось создать протокол: на компьютере не найдено приложение LibreOffice/OpenOffice или Excel.";
                 await MessageDialogService.ShowErrorAsync("Протокол", msg);
                 return false;
