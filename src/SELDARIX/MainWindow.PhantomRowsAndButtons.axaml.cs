@@ -37,7 +37,7 @@ namespace SELDARIX
                 {
                     // Default delay of 5 is written with a comma as decimal separator, e.g. "5"; a
                     // fractional default would read like "5,5".
-                    phantomItem.Delay = ((double)5).ToString(CultureInfo.InvariantCulture).Replace('.', ',');
+                    phantomItem.Delay = 5d.ToString(CultureInfo.InvariantCulture).Replace('.', ',');
                 }
             }
             else if(internalList.Count > 1)
@@ -95,7 +95,7 @@ namespace SELDARIX
                 }
                 if (string.IsNullOrEmpty(phantomItem.Delay))
                 {
-                    phantomItem.Delay = ((double)5).ToString(CultureInfo.InvariantCulture).Replace('.', ',');
+                    phantomItem.Delay = 5d.ToString(CultureInfo.InvariantCulture).Replace('.', ',');
                 }
             }
             else if (internalList.Count > 1)

@@ -184,7 +184,7 @@ namespace SELDARIX
             out Exception? exception,
             out Exception? unoFallbackException)
         {
-            return ((ISpreadsheetDocumentFactory)new SpreadsheetDocumentFactory()).TryCreate(out isUsingOpenOffice, out exception, out unoFallbackException);
+            return new SpreadsheetDocumentFactory().TryCreate(out isUsingOpenOffice, out exception, out unoFallbackException);
         }
 
         private static FilePickerFileType[] GetProtocolFileTypeFilters()

@@ -665,14 +665,14 @@ public class MainWindowViewModel : MainWindowWM
     {
         // The event is declared with plain EventArgs, so it is cast to the specific args type; any
         // other type would throw here.
-        Template template = ((TemplateWork_TemplateChangedEventArgs)(object)e).Template;
+        Template template = ((TemplateWork_TemplateChangedEventArgs)e).Template;
         TemplateControls.SetControlsFromTemplate(template);
         EnsurePhantomRows();
     }
 
     private async Task TemplateWorkView_ShowSettingsEventAsync(object? sender, EventArgs e)
     {
-        TemplateWork_ShowSettingsEventArgs args = (TemplateWork_ShowSettingsEventArgs)(object)e;
+        TemplateWork_ShowSettingsEventArgs args = (TemplateWork_ShowSettingsEventArgs)e;
         SettingsViewModel settingsWindowDataContext = new SettingsViewModel(
             _storageProviderGetter,
             messageDialogService: null,
@@ -727,7 +727,7 @@ public class MainWindowViewModel : MainWindowWM
 
     private async Task TemplateWorkView_WorkPassedAsync(object? sender, EventArgs e)
     {
-        TemplateWork_PassedEventArgs args = (TemplateWork_PassedEventArgs)(object)e;
+        TemplateWork_PassedEventArgs args = (TemplateWork_PassedEventArgs)e;
         if (args.MeasureFileSaveErrorExMessage != null)
         {
             await _messageDialogService.ShowWarningAsync("Предупреждение", "Не удалось сохранить файл замеров:\n" + args.MeasureFileSaveErrorExMessage);
