@@ -229,9 +229,9 @@ public class MainWindowViewModel : MainWindowWM
         {
             OpenTemplateBase(files[0]);
         }
-        catch (Exception ex2)
+        catch (Exception ex)
         {
-            await _messageDialogService.ShowErrorAsync("Ошибка", ex2.Message);
+            await _messageDialogService.ShowErrorAsync("Ошибка", ex.Message);
         }
     }
 
@@ -242,15 +242,15 @@ public class MainWindowViewModel : MainWindowWM
             return;
         }
 
-        string? text = await ShowSaveFileDialogAsync("Сохранить шаблон", "csv", new[] { CsvFileTypeFilter });
-        if (text == null)
+        string? path = await ShowSaveFileDialogAsync("Сохранить шаблон", "csv", new[] { CsvFileTypeFilter });
+        if (path == null)
         {
             return;
         }
 
         try
         {
-            SaveTemplateBase(text, isNeedTemplateToWriteOnStand: false);
+            SaveTemplateBase(path, isNeedTemplateToWriteOnStand: false);
         }
         catch (Exception ex)
         {
@@ -274,23 +274,23 @@ public class MainWindowViewModel : MainWindowWM
             return;
         }
 
-        string text = SanitizeFileName(TemplateControls.Params.TextBoxLabel);
-        if (string.IsNullOrWhiteSpace(text))
+        string fileBaseName = SanitizeFileName(TemplateControls.Params.TextBoxLabel);
+        if (string.IsNullOrWhiteSpace(fileBaseName))
         {
-            text = "template";
+            fileBaseName = "template";
         }
 
-        string text2 = StorageWorks.Combine(seldaRixDrivePath, "templates");
+        string destinationDir = StorageWorks.Combine(seldaRixDrivePath, "templates");
         try
         {
-            Directory.CreateDirectory(text2);
+            Directory.CreateDirectory(destinationDir);
         }
         catch (Exception ex)
         {
             await _messageDialogService.ShowErrorAsync("Запись шаблона", "Не удалось записать шаблон:\n" + ex.Message);
             return;
         }
-        string destinationFile = StorageWorks.Combine(text2, text + ".csv");
+        string destinationFile = StorageWorks.Combine(destinationDir, fileBaseName + ".csv");
         // Asks before overwriting an existing template on the stand. Declining returns quietly,
         // with no message.
         if (File.Exists(destinationFile) && !(await _messageDialogService.AskQuestionAsync("Запись шаблона", "Файл шаблона уже существует. Перезаписать его?")))
@@ -770,9 +770,9 @@ public class MainWindowViewModel : MainWindowWM
             TemplateControls.SetControlsFromTemplate(template);
             EnsurePhantomRows();
         }
-        catch (Exception ex2)
+        catch (Exception ex)
         {
-            throw new Exception("Internal error in TemplateControls.SetControlsFromTemplate()\n:" + ex2.Message);
+            throw new Exception("Internal error in TemplateControls.SetControlsFromTemplate()\n:" + ex.Message);
         }
     }
 
@@ -838,9 +838,9 @@ public class MainWindowViewModel : MainWindowWM
         {
             template.SaveToFile(filePath, isNeedTemplateToWriteOnStand);
         }
-        catch (Exception ex2)
+        catch (Exception ex)
         {
-            throw new Exception("Ошибка при сохранении шаблона:\n" + ex2.Message);
+            throw new Exception("Ошибка при сохранении шаблона:\n" + ex.Message);
         }
     }
 
@@ -1030,9 +1030,9 @@ public class MainWindowViewModel : MainWindowWM
         {
             outputPath = await ShowSaveFileDialogAsync("Укажите имя протокола", "pdf", GetProtocolFileTypeFilters(isUsingOpenOffice), suggestedFileName);
         }
-        catch (Exception ex2)
+        catch (Exception ex)
         {
-            await _messageDialogService.ShowErrorAsync("Протокол", "Internal error in StorageProvider.SaveFilePickerAsync():\n" + ex2.Message);
+            await _messageDialogService.ShowErrorAsync("Протокол", "Internal error in StorageProvider.SaveFilePickerAsync():\n" + ex.Message);
             return false;
         }
 
@@ -1076,9 +1076,9 @@ public class MainWindowViewModel : MainWindowWM
             spreadsheetDocument.ExportToPdf(outputPath);
             spreadsheetDocument.SaveDocument();
         }
-        catch (Exception ex3)
+        catch (Exception ex)
         {
-            await _messageDialogService.ShowErrorAsync("Протокол", "Не удалось сформировать протокол:\n" + ex3.Message);
+            await _messageDialogService.ShowErrorAsync("Протокол", "Не удалось сформировать протокол:\n" + ex.Message);
             return false;
         }
         finally
