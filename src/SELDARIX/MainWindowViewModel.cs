@@ -389,10 +389,8 @@ public class MainWindowViewModel : MainWindowWM
             chReport.GFCs[channelIndex] = report.ReportGFCX;
             chReport.Setts[channelIndex] = report.Parameters;
             chReport.BaseX[channelIndex] = report.BaseX;
-            // This is a plain increment of channelIndex; the index must advance only after all
-            // four arrays are written for the slot.
-            int num = channelIndex;
-            channelIndex = num + 1;
+            // The index must advance only after all four arrays are written for the slot.
+            channelIndex++;
         }
 
         // Selecting no files already returns above, and every failure inside the loop returns, so

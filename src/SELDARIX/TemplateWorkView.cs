@@ -314,8 +314,7 @@ public class TemplateWorkView : INotifyPropertyChanged
 
             if (eNew.Label4maZeroPtVisible.Value)
             {
-                var tab = TemplateWork.Tab.ACH;
-                SetCurrentTab(tab);
+                SetCurrentTab(TemplateWork.Tab.ACH);
             }
         }
 
