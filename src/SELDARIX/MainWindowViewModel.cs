@@ -919,9 +919,9 @@ public class MainWindowViewModel : MainWindowWM
         // Index 0, 1 and 2 map to the X, Y and Z tables; any other value throws.
         return table switch
         {
-            0 => TemplateControls.DataGridViewAmplX,
-            1 => TemplateControls.DataGridViewAmplY,
-            2 => TemplateControls.DataGridViewAmplZ,
+            (int)Axis.XAxis => TemplateControls.DataGridViewAmplX,
+            (int)Axis.YAxis => TemplateControls.DataGridViewAmplY,
+            (int)Axis.ZAxis => TemplateControls.DataGridViewAmplZ,
             _ => throw new ArgumentOutOfRangeException(nameof(table)),
         };
     }
@@ -930,9 +930,9 @@ public class MainWindowViewModel : MainWindowWM
     {
         return table switch
         {
-            0 => TemplateControls.DataGridViewGFCX,
-            1 => TemplateControls.DataGridViewGFCY,
-            2 => TemplateControls.DataGridViewGFCZ,
+            (int)Axis.XAxis => TemplateControls.DataGridViewGFCX,
+            (int)Axis.YAxis => TemplateControls.DataGridViewGFCY,
+            (int)Axis.ZAxis => TemplateControls.DataGridViewGFCZ,
             _ => throw new ArgumentOutOfRangeException(nameof(table)),
         };
     }
@@ -1128,9 +1128,9 @@ public class MainWindowViewModel : MainWindowWM
         string text = "Проверьте настройки даты и времени в вибростенде.\r\nВ протоколе будет указана текущая дата поверки ";
         text += isNeedShowTimeError switch
         {
-            1 => "вибропреобразователя",
-            2 => "вибростенда",
-            3 => "вибропреобразователя и вибростенда",
+            (int)TimeErrorCode.vch => "вибропреобразователя",
+            (int)TimeErrorCode.stand => "вибростенда",
+            (int)TimeErrorCode.vchAndStand => "вибропреобразователя и вибростенда",
             _ => "",
         };
         return text + ".";

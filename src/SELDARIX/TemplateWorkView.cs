@@ -264,7 +264,7 @@ public class TemplateWorkView : INotifyPropertyChanged
 
         // Point equal to the count (one past the last row) clears the selection instead of going
         // out of range.
-        var maxIndex = (int)eNew.Tab == 0 ? eNew.Report.ReportAmplX.Count : eNew.Report.ReportGFCX.Count;
+        var maxIndex = eNew.Tab == TemplateWork.Tab.ACH ? eNew.Report.ReportAmplX.Count : eNew.Report.ReportGFCX.Count;
 
         if (eNew.Point > -1 && eNew.Point < maxIndex)
             ChangeSelection(tab, eNew.Point);
@@ -381,7 +381,7 @@ public class TemplateWorkView : INotifyPropertyChanged
     private void SetCurrentTab(TemplateWork.Tab tab)
     {
         // ACH maps to the offset and AFCH to offset + 3, e.g. offset 2 gives tabs 2 and 5.
-        TabControl_SelectedIndex = TabControl_SelectedIndexOffset + ((int)tab == 0 ? 0 : 3);
+        TabControl_SelectedIndex = TabControl_SelectedIndexOffset + (tab == TemplateWork.Tab.ACH ? 0 : 3);
     }
 
     /// <summary>
@@ -402,7 +402,7 @@ public class TemplateWorkView : INotifyPropertyChanged
 
     public int GetCurrentSelectedPoint()
     {
-        if ((int)GetCurrentTab() == 0)
+        if (GetCurrentTab() == TemplateWork.Tab.ACH)
             return DataGridViewAmpl_SelectedIndex;
 
         return DataGridViewGFC_SelectedIndex;
@@ -426,7 +426,7 @@ public class TemplateWorkView : INotifyPropertyChanged
 
     private void ChangeSelection(TemplateWork.Tab tabIndex, int pointIndex)
     {
-        if ((int)tabIndex == 0)
+        if (tabIndex == TemplateWork.Tab.ACH)
             DataGridViewAmpl_SelectedIndex = pointIndex;
         else
             DataGridViewGFC_SelectedIndex = pointIndex;
@@ -441,7 +441,7 @@ public class TemplateWorkView : INotifyPropertyChanged
         if (TemplateControlsLink == null || report == null)
             return;
 
-        if ((int)tab == 0)
+        if (tab == TemplateWork.Tab.ACH)
         {
             // Clamped to 0..row count and never decreased, so a resume at an earlier point keeps
             // rows already shown as measured.
