@@ -482,11 +482,11 @@ namespace SELDARIX
                     await SeldaRix.WaitWithDoEvents_AndStopWorkCheckAsync((int)(MainTemplate.ReportAmplX[i].Delay * 1000));
 
                     // Read measures
-                    double tempValue = SeldaRix.ReadFixedValue(Mul);
+                    double fixedValue = SeldaRix.ReadFixedValue(Mul);
                     double currentValue = await SeldaRix.ReadMeasuredWithAveragingAsync();
 
                     // Save
-                    SaveMeasure(Report!.ReportAmplX[i], tempValue, currentValue);
+                    SaveMeasure(Report!.ReportAmplX[i], fixedValue, currentValue);
                 }
 
                 // Reporting Count, one past the last index, marks the tab as finished and lets the
@@ -521,11 +521,11 @@ namespace SELDARIX
                     await SeldaRix.WaitWithDoEvents_AndStopWorkCheckAsync((int)(MainTemplate.ReportGFCX[i].Delay * 1000));
 
                     // Read measures
-                    double tempValue = SeldaRix.ReadFixedValue(Mul);
+                    double fixedValue = SeldaRix.ReadFixedValue(Mul);
                     double currentValue = await SeldaRix.ReadMeasuredWithAveragingAsync();
 
                     // Save
-                    SaveMeasure(Report!.ReportGFCX[i], tempValue, currentValue);
+                    SaveMeasure(Report!.ReportGFCX[i], fixedValue, currentValue);
                 }
 
                 OnPointChanged(Report!, initialPoint, Tab.AFCH, MainTemplate.ReportGFCX.Count);
