@@ -222,12 +222,12 @@ namespace SELDARIX
         /// </summary>
         private static string GetTimeErrorMessage(int isNeedShowTimeError)
         {
-            string vch = isNeedShowTimeError switch {
+            string subject = isNeedShowTimeError switch {
                 (int)TimeErrorCode.vchAndStand => "вибропреобразователя и вибростенда",
                 (int)TimeErrorCode.stand => "вибростенда",
                 (int)TimeErrorCode.vch => "вибропреобразователя",
                 _ => "" };
-            return "Проверьте настройки даты и времени в вибростенде.\r\nВ протоколе будет указана текущая дата поверки " + vch + ".";
+            return "Проверьте настройки даты и времени в вибростенде.\r\nВ протоколе будет указана текущая дата поверки " + subject + ".";
         }
         #endregion
 

@@ -621,10 +621,10 @@ namespace SELDARIX
         
         private async Task ReadReportAndGenerateProtocolAsync()
         {
-            string[]? filePath;
+            string[]? filePaths;
             try
             {
-                filePath = await ShowOpenFileDialog_AndGet_SelectedFilesPathsAsync(
+                filePaths = await ShowOpenFileDialog_AndGet_SelectedFilesPathsAsync(
                     "Укажите файл замеров",
                     false,
                     new[] { CsvFileTypeFilter });
@@ -638,12 +638,12 @@ namespace SELDARIX
 
             // A cancelled dialog is expected to return an empty array. A null result would throw
             // here.
-            if (filePath.Length == 0)
+            if (filePaths.Length == 0)
             {
                 return;
             }
             
-            var report = await LoadReportFromPathAsync(filePath[0]);
+            var report = await LoadReportFromPathAsync(filePaths[0]);
             if (report == null)
             {
                 return;
