@@ -267,13 +267,13 @@ namespace ReportGenerating
 
             // Both series share this X array, so nominal and measured points line up level for
             // level.
-            var xValues = points.Select(p => (double)p.Level).ToArray();
-            var ideal = plot.Add.Scatter(xValues, points.Select(p => (double)p.Value).ToArray());
+            var xValues = points.Select(p => p.Level).ToArray();
+            var ideal = plot.Add.Scatter(xValues, points.Select(p => p.Value).ToArray());
             ideal.Label = "Номинальное значение";
             ideal.Color = new Color(0, 0, 220);
             ideal.MarkerStyle.Shape = MarkerShape.OpenCircle;
 
-            var measured = plot.Add.Scatter(xValues, points.Select(p => (double)p.Measured).ToArray());
+            var measured = plot.Add.Scatter(xValues, points.Select(p => p.Measured).ToArray());
             measured.Label = "Измеренное значение";
             measured.Color = new Color(220, 0, 0);
             measured.MarkerStyle.Shape = MarkerShape.FilledDiamond;
@@ -334,17 +334,17 @@ namespace ReportGenerating
             // minor decades between them drawn without labels.
             var xLog = points.Select(p => Math.Log10(p.Frequency)).ToArray();
 
-            var ideal = plot.Add.Scatter(xLog, points.Select(p => (double)p.Value).ToArray());
+            var ideal = plot.Add.Scatter(xLog, points.Select(p => p.Value).ToArray());
             ideal.Label = "Отклонение значения";
             ideal.Color = new Color(0, 160, 0);
             ideal.MarkerStyle.Shape = MarkerShape.OpenCircle;
 
-            var upper = plot.Add.Scatter(xLog, points.Select(p => (double)p.Plus).ToArray());
+            var upper = plot.Add.Scatter(xLog, points.Select(p => p.Plus).ToArray());
             upper.Label = "Верхний предел";
             upper.Color = new Color(220, 0, 0);
             upper.MarkerStyle.Shape = MarkerShape.None;
 
-            var lower = plot.Add.Scatter(xLog, points.Select(p => (double)p.Minus).ToArray());
+            var lower = plot.Add.Scatter(xLog, points.Select(p => p.Minus).ToArray());
             lower.Label = "Нижний предел";
             lower.Color = new Color(0, 0, 220);
             lower.MarkerStyle.Shape = MarkerShape.None;
