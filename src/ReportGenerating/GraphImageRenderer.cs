@@ -112,17 +112,17 @@ namespace ReportGenerating
             // AxisChange runs.
             pane.YAxis.Scale.MajorStepAuto = false;
 
-            var redCurve = new PointPairList();
-            var blueCurve = new PointPairList();
+            var nominalCurve = new PointPairList();
+            var measuredCurve = new PointPairList();
 
             foreach (var point in points)
             {
-                redCurve.Add(point.Level, point.Value);
-                blueCurve.Add(point.Level, point.Measured);
+                nominalCurve.Add(point.Level, point.Value);
+                measuredCurve.Add(point.Level, point.Measured);
             }
 
-            pane.AddCurve("Номинальное значение", redCurve, System.Drawing.Color.Blue, SymbolType.Square);
-            pane.AddCurve("Измеренное значение", blueCurve, System.Drawing.Color.Red, SymbolType.Triangle);
+            pane.AddCurve("Номинальное значение", nominalCurve, System.Drawing.Color.Blue, SymbolType.Square);
+            pane.AddCurve("Измеренное значение", measuredCurve, System.Drawing.Color.Red, SymbolType.Triangle);
 
             SavePaneImage(pane, imageFilePath, fileSystemService);
         }
@@ -334,10 +334,10 @@ namespace ReportGenerating
             // minor decades between them drawn without labels.
             var xLog = points.Select(p => Math.Log10(p.Frequency)).ToArray();
 
-            var ideal = plot.Add.Scatter(xLog, points.Select(p => p.Value).ToArray());
-            ideal.Label = "Отклонение значения";
-            ideal.Color = new Color(0, 160, 0);
-            ideal.MarkerStyle.Shape = MarkerShape.OpenCircle;
+            var deviation = plot.Add.Scatter(xLog, points.Select(p => p.Value).ToArray());
+            deviation.Label = "Отклонение значения";
+            deviation.Color = new Color(0, 160, 0);
+            deviation.MarkerStyle.Shape = MarkerShape.OpenCircle;
 
             var upper = plot.Add.Scatter(xLog, points.Select(p => p.Plus).ToArray());
             upper.Label = "Верхний предел";
