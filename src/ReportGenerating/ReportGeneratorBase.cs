@@ -303,19 +303,19 @@ namespace ReportGenerating
 			int imgColStartA = SumColWidthsMmMul100(0, ReportGeneratorBase.HeaderImageFirstColIndex);
 			// Header image area spans columns X to AG inclusive, hence the +1 for the exclusive
 			// end.
-			int imgRangeWidthMmMul1000 = SumColWidthsMmMul100(ReportGeneratorBase.HeaderImageFirstColIndex, ReportGeneratorBase.HeaderImageLastColIndex + 1);
-			int imgColEndA = imgColStartA + imgRangeWidthMmMul1000;
-			int imgRowOffsetMmMul1000 = enableCorrection ? GetRowOffsetInMmMul100(currentListNumber, 0) : GetRowOffsetInMmMul100_NoCorr(currentListNumber, 0);
-			int imgRangeHeightMmMul1000 = SumRowHeightsMmMul100(listStartRowNumber, listStartRowNumber + ReportGeneratorBase.HeaderRangeRowsCount);
+			int imgRangeWidthMmMul100 = SumColWidthsMmMul100(ReportGeneratorBase.HeaderImageFirstColIndex, ReportGeneratorBase.HeaderImageLastColIndex + 1);
+			int imgColEndA = imgColStartA + imgRangeWidthMmMul100;
+			int imgRowOffsetMmMul100 = enableCorrection ? GetRowOffsetInMmMul100(currentListNumber, 0) : GetRowOffsetInMmMul100_NoCorr(currentListNumber, 0);
+			int imgRangeHeightMmMul100 = SumRowHeightsMmMul100(listStartRowNumber, listStartRowNumber + ReportGeneratorBase.HeaderRangeRowsCount);
 
 			GetImageNaturalSizeInMmMul100(fullFilePath, out int naturalWidthMmMul100, out int naturalHeightMmMul100);
-			ComputeHeaderImageDisplaySize(imgRangeWidthMmMul1000, imgRangeHeightMmMul1000, naturalWidthMmMul100, naturalHeightMmMul100, out int dispWidth, out int dispHeight);
+			ComputeHeaderImageDisplaySize(imgRangeWidthMmMul100, imgRangeHeightMmMul100, naturalWidthMmMul100, naturalHeightMmMul100, out int dispWidth, out int dispHeight);
 
 			int vertOffset = ReportGeneratorBase.HeaderImageVerticalOffsetMmMul100;
 
 			// Right-aligned: the image ends at the right edge of column AG, whatever width it
 			// gets.
-			SpreadsheetWorksLink.InsertImage(fullFilePath, (imgColEndA - dispWidth), imgRowOffsetMmMul1000 + vertOffset, dispWidth, dispHeight);
+			SpreadsheetWorksLink.InsertImage(fullFilePath, (imgColEndA - dispWidth), imgRowOffsetMmMul100 + vertOffset, dispWidth, dispHeight);
 		}
 
 		/// <summary>
@@ -395,19 +395,19 @@ namespace ReportGenerating
 		/// <summary>
 		/// Images always start at GraphsLeft horizontally; cursorCol is not used for placement.
 		/// </summary>
-		protected void PasteImageAtCusor(string fullFilePath, int cursorList, int cursorRowAtList, int cursorCol, int widthMmMul1000, int heightMmMul1000, bool enableCorrection)
+		protected void PasteImageAtCusor(string fullFilePath, int cursorList, int cursorRowAtList, int cursorCol, int widthMmMul100, int heightMmMul100, bool enableCorrection)
 		{
-			int colOffsetMmMul1000 = ProtocolSettings.GraphsLeft;
-			int rowOffsetMmMul1000;
+			int colOffsetMmMul100 = ProtocolSettings.GraphsLeft;
+			int rowOffsetMmMul100;
 			if (enableCorrection)
 			{
-				rowOffsetMmMul1000 = GetRowOffsetInMmMul100(cursorList, cursorRowAtList);
+				rowOffsetMmMul100 = GetRowOffsetInMmMul100(cursorList, cursorRowAtList);
 			}
 			else
 			{
-				rowOffsetMmMul1000 = GetRowOffsetInMmMul100_NoCorr(cursorList, cursorRowAtList);
+				rowOffsetMmMul100 = GetRowOffsetInMmMul100_NoCorr(cursorList, cursorRowAtList);
 			}
-			SpreadsheetWorksLink.InsertImage(fullFilePath, colOffsetMmMul1000, rowOffsetMmMul1000, widthMmMul1000, heightMmMul1000);
+			SpreadsheetWorksLink.InsertImage(fullFilePath, colOffsetMmMul100, rowOffsetMmMul100, widthMmMul100, heightMmMul100);
 		}
 
 		protected string GetDate(DateTime dt, bool incrementOneYear = false, bool decrementOneDay = false)
