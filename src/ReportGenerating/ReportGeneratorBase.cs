@@ -311,11 +311,9 @@ namespace ReportGenerating
 			GetImageNaturalSizeInMmMul100(fullFilePath, out int naturalWidthMmMul100, out int naturalHeightMmMul100);
 			ComputeHeaderImageDisplaySize(imgRangeWidthMmMul100, imgRangeHeightMmMul100, naturalWidthMmMul100, naturalHeightMmMul100, out int dispWidth, out int dispHeight);
 
-			int vertOffset = ReportGeneratorBase.HeaderImageVerticalOffsetMmMul100;
-
 			// Right-aligned: the image ends at the right edge of column AG, whatever width it
 			// gets.
-			SpreadsheetWorksLink.InsertImage(fullFilePath, (imgColEndA - dispWidth), imgRowOffsetMmMul100 + vertOffset, dispWidth, dispHeight);
+			SpreadsheetWorksLink.InsertImage(fullFilePath, (imgColEndA - dispWidth), imgRowOffsetMmMul100 + ReportGeneratorBase.HeaderImageVerticalOffsetMmMul100, dispWidth, dispHeight);
 		}
 
 		/// <summary>
@@ -329,8 +327,8 @@ namespace ReportGenerating
 		public static void ComputeHeaderImageDisplaySize(int rangeWidth, int rangeHeight, int naturalWidth, int naturalHeight, out int width, out int height)
 		{
 			// Step 1: natural scale factors relative to the rect
-			double scaleW = (double)naturalWidth / (double)rangeWidth;
-			double scaleH = (double)naturalHeight / (double)rangeHeight;
+			double scaleW = (double)naturalWidth / rangeWidth;
+			double scaleH = (double)naturalHeight / rangeHeight;
 
 			// Step 2: apply a safety margin to the vertical axis
 			double adjustedScaleH = scaleH * 1.04;
@@ -388,8 +386,8 @@ namespace ReportGenerating
 		{
 			// Pixels divided by DPI give inches, then 25.4 mm per inch times 100: 300 px at 300
 			// DPI gives 2540.
-			widthMmMul100 = (int)Math.Round((double)bitmap.PixelSize.Width / bitmap.Dpi.X * 25.4 * 100.0);
-			heightMmMul100 = (int)Math.Round((double)bitmap.PixelSize.Height / bitmap.Dpi.Y * 25.4 * 100.0);
+			widthMmMul100 = (int)Math.Round(bitmap.PixelSize.Width / bitmap.Dpi.X * 25.4 * 100.0);
+			heightMmMul100 = (int)Math.Round(bitmap.PixelSize.Height / bitmap.Dpi.Y * 25.4 * 100.0);
 		}
 
 		/// <summary>
