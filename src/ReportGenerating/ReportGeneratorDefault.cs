@@ -70,53 +70,53 @@ namespace ReportGenerating
 		private void StandartHeaderGen(int currentListNumber, int currentListStartRowNumber, int totalListsCount, bool trueStandart_falseThroughChannels)
 		{
 			int listStart = RowNumberToRowAdress(currentListStartRowNumber) + 4;
-			int x_list = listStart + 1;
-			int x_deb = x_list + 1;
+			int listNumberRow = listStart + 1;
+			int listsCountRow = listNumberRow + 1;
 
-			SpreadsheetWorksLink.JustMergeSetTextAlignWrap("AB", x_list, "AD", x_list, "Лист", CellHoriJustify.CENTER, CellVertJustify.CENTER, false);
-			SpreadsheetWorksLink.JustMergeSetTextAlignWrap("AA", x_deb, "AD", x_deb, "Листов", CellHoriJustify.CENTER, CellVertJustify.CENTER, false);
-			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("AE", x_list, "AG", x_list, (currentListNumber + 1).ToString() ?? "");
-			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("AE", x_deb, "AG", x_deb, totalListsCount.ToString() ?? "");
+			SpreadsheetWorksLink.JustMergeSetTextAlignWrap("AB", listNumberRow, "AD", listNumberRow, "Лист", CellHoriJustify.CENTER, CellVertJustify.CENTER, false);
+			SpreadsheetWorksLink.JustMergeSetTextAlignWrap("AA", listsCountRow, "AD", listsCountRow, "Листов", CellHoriJustify.CENTER, CellVertJustify.CENTER, false);
+			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("AE", listNumberRow, "AG", listNumberRow, (currentListNumber + 1).ToString() ?? "");
+			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("AE", listsCountRow, "AG", listsCountRow, totalListsCount.ToString() ?? "");
 
 			if (trueStandart_falseThroughChannels)
 			{
-				SpreadsheetWorksLink.JustSetCellTextOnVCenter("L", x_deb + 1, "Протокол №");
+				SpreadsheetWorksLink.JustSetCellTextOnVCenter("L", listsCountRow + 1, "Протокол №");
 			}
 			else
 			{
-				SpreadsheetWorksLink.JustSetCellTextOnVCenter("J", x_deb + 1, "Протокол поверки №");
+				SpreadsheetWorksLink.JustSetCellTextOnVCenter("J", listsCountRow + 1, "Протокол поверки №");
 			}
-			SpreadsheetWorksLink.SetRowHeight(x_deb + 1, 556);
-			SpreadsheetWorksLink.SetRowHeight(x_deb - 2, 344);
+			SpreadsheetWorksLink.SetRowHeight(listsCountRow + 1, 556);
+			SpreadsheetWorksLink.SetRowHeight(listsCountRow - 2, 344);
 			// Pages after the first show the protocol number as a formula pointing at the cell
 			// where the first page wrote it. That cell is S8 in the standard layout and T8 in the
 			// multi-channel layout, so the first page's layout must keep that cell in place.
 			string protNum = (currentListNumber > 0) ? "=" + (trueStandart_falseThroughChannels ? "S8" : "T8") : AsTypedText(ProtocolSettings.ProtocolNumber);
 			if (trueStandart_falseThroughChannels)
 			{
-				SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("S", x_deb + 1, "W", x_deb + 1, protNum);
+				SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("S", listsCountRow + 1, "W", listsCountRow + 1, protNum);
 			}
 			else
 			{
-				SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("T", x_deb + 1, "X", x_deb + 1, protNum);
+				SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("T", listsCountRow + 1, "X", listsCountRow + 1, protNum);
 			}
-			SpreadsheetWorksLink.JustSetRangeTextStyle("E", x_deb + 1, "AD", x_deb + 1, false, 0, 12, true, false, null, false);
+			SpreadsheetWorksLink.JustSetRangeTextStyle("E", listsCountRow + 1, "AD", listsCountRow + 1, false, 0, 12, true, false, null, false);
 		}
 
 		private void StandartTopGen(int currentListNumber)
 		{
 			int row = ListNumberToStartRowNumberOfList(currentListNumber);
 			int y = RowNumberToRowAdress(row);
-			int x20 = y + 3;
-			bool whenEnabled = ProtocolSettings.DocumentHeaderImageFilepath != null;
+			int headerLastRow = y + 3;
+			bool hasHeaderImage = ProtocolSettings.DocumentHeaderImageFilepath != null;
 			// The two branches give the same column. With a header image, the text is narrowed to
 			// end at W and left-aligned, leaving room for the image on the right.
-			string x10 = whenEnabled ? "B" : "B";
-			string x30 = whenEnabled ? "W" : "AG";
-			var align = whenEnabled ? CellHoriJustify.LEFT : CellHoriJustify.CENTER;
-			SpreadsheetWorksLink.JustMergeSetTextAlignWrap(x10, y, x30, y + 3, ProtocolSettings.DocumentHeaderString, align, CellVertJustify.CENTER, true);
-			SpreadsheetWorksLink.JustSetRangeTextStyle(x10, y, x30, y + 3, false, 0, 11, false, true, null, false, align);
-			SpreadsheetWorksLink.JustSetRangeCellsStyle("B", x20 + 1, "AG", x20 + 1, null, false, false, false, false, false, true, false, false, false, false, 16777215);
+			string textFirstCol = hasHeaderImage ? "B" : "B";
+			string textLastCol = hasHeaderImage ? "W" : "AG";
+			var align = hasHeaderImage ? CellHoriJustify.LEFT : CellHoriJustify.CENTER;
+			SpreadsheetWorksLink.JustMergeSetTextAlignWrap(textFirstCol, y, textLastCol, y + 3, ProtocolSettings.DocumentHeaderString, align, CellVertJustify.CENTER, true);
+			SpreadsheetWorksLink.JustSetRangeTextStyle(textFirstCol, y, textLastCol, y + 3, false, 0, 11, false, true, null, false, align);
+			SpreadsheetWorksLink.JustSetRangeCellsStyle("B", headerLastRow + 1, "AG", headerLastRow + 1, null, false, false, false, false, false, true, false, false, false, false, 16777215);
 
 			if (ProtocolSettings.DocumentHeaderImageFilepath != null)
 			{
