@@ -111,8 +111,8 @@ namespace ReportGenerating
 			bool hasHeaderImage = ProtocolSettings.DocumentHeaderImageFilepath != null;
 			// The two branches give the same column. With a header image, the text is narrowed to
 			// end at W and left-aligned, leaving room for the image on the right.
-			string textFirstCol = hasHeaderImage ? "B" : "B";
-			string textLastCol = hasHeaderImage ? "W" : "AG";
+			string textFirstCol = hasHeaderImage ? HeaderTextWithImageFirstCol : HeaderTextNoImageFirstCol;
+			string textLastCol = hasHeaderImage ? HeaderTextWithImageLastCol : HeaderTextNoImageLastCol;
 			var align = hasHeaderImage ? CellHoriJustify.LEFT : CellHoriJustify.CENTER;
 			SpreadsheetWorksLink.JustMergeSetTextAlignWrap(textFirstCol, y, textLastCol, y + 3, ProtocolSettings.DocumentHeaderString, align, CellVertJustify.CENTER, true);
 			SpreadsheetWorksLink.JustSetRangeTextStyle(textFirstCol, y, textLastCol, y + 3, false, 0, 11, false, true, null, false, align);
