@@ -75,8 +75,8 @@ namespace ReportGenerating
 
 			SpreadsheetWorksLink.JustMergeSetTextAlignWrap("AB", listNumberRow, "AD", listNumberRow, "Лист", CellHoriJustify.CENTER, CellVertJustify.CENTER, false);
 			SpreadsheetWorksLink.JustMergeSetTextAlignWrap("AA", listsCountRow, "AD", listsCountRow, "Листов", CellHoriJustify.CENTER, CellVertJustify.CENTER, false);
-			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("AE", listNumberRow, "AG", listNumberRow, (currentListNumber + 1).ToString() ?? "");
-			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("AE", listsCountRow, "AG", listsCountRow, totalListsCount.ToString() ?? "");
+			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("AE", listNumberRow, "AG", listNumberRow, (currentListNumber + 1).ToString());
+			SpreadsheetWorksLink.JustMergeSetTextAtCenterWithUnderline("AE", listsCountRow, "AG", listsCountRow, totalListsCount.ToString());
 
 			if (trueStandart_falseThroughChannels)
 			{
