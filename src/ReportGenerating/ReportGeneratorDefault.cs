@@ -260,8 +260,8 @@ namespace ReportGenerating
 			SpreadsheetWorksLink.JustSetCellTextOnVCenter(ProtocolSettings.Calibration ? "M" : "N", y + 9, ProtocolSettings.Calibration ? "Средства калибровки:" : "Средства поверки:");
 			SpreadsheetWorksLink.JustSetRangeTextStyle("M", y + 9, "N", y + 9, false, 0, -1, true, false);
 
-			string[] r1 = new string[] { "Наименование", "Тип прибора", "Заводской №", "Дата последней поверки", "Дата очередной поверки" };
-			string[] r2 = new string[]
+			string[] standHeaderRow = new string[] { "Наименование", "Тип прибора", "Заводской №", "Дата последней поверки", "Дата очередной поверки" };
+			string[] standValuesRow = new string[]
 			{
 				ProtocolSettings.Calibration ? "Калибровочная виброустановка" : "Поверочная виброустановка",
 				"ТИК-ВВ",
@@ -271,8 +271,8 @@ namespace ReportGenerating
 
 			};
 			int[] widths = new int[] { 6, 5, 5, 8, 8 };
-			SpreadsheetWorksLink.JustPrintTableRow(1, y - 2 + 11, r1, widths, 2);
-			SpreadsheetWorksLink.JustPrintTableRow(1, y - 2 + 13, r2, widths, 2);
+			SpreadsheetWorksLink.JustPrintTableRow(1, y - 2 + 11, standHeaderRow, widths, 2);
+			SpreadsheetWorksLink.JustPrintTableRow(1, y - 2 + 13, standValuesRow, widths, 2);
 
 			//Таблица параметров
 			switch (CurrentReport.Parameters.Parameter)
@@ -327,14 +327,14 @@ namespace ReportGenerating
 			{
 				// For 4-20 mA sensors the zero-amplitude current is subtracted before dividing. A
 				// negative result is clamped to 0.
-				double kk = (CurrentReport.BaseX.Measured - (Val2 == "мА" ? ProtocolSettings.TMP_VAR_FOR_420_CURRENT_AT_ZERO_AMPL : 0)) / CurrentReport.BaseX.Fixed;
-				if (!double.IsNaN(kk))
+				double baseCoeff = (CurrentReport.BaseX.Measured - (Val2 == "мА" ? ProtocolSettings.TMP_VAR_FOR_420_CURRENT_AT_ZERO_AMPL : 0)) / CurrentReport.BaseX.Fixed;
+				if (!double.IsNaN(baseCoeff))
 				{
-					if (kk < 0)
+					if (baseCoeff < 0)
 					{
-						kk = 0;
+						baseCoeff = 0;
 					}
-					SpreadsheetWorksLink.JustSetCellNumericValue("T", y + 16, kk);
+					SpreadsheetWorksLink.JustSetCellNumericValue("T", y + 16, baseCoeff);
 				}
 			}
 			SpreadsheetWorksLink.JustSetCellTextOnVCenter("Y", y + 16, Val2 + Val3 + " (" + CurrentReport.BaseX.Fixed.ToString() + " " + Val1 + ", " + CurrentReport.BaseX.Frequency.ToString() + " Гц)");
@@ -667,8 +667,8 @@ namespace ReportGenerating
 			SpreadsheetWorksLink.JustSetCellTextOnVCenter("M", y + 7, "Средства поверки:");
 			SpreadsheetWorksLink.JustSetRangeTextStyle("M", y + 7, "N", y + 7, false, 0, -1, true, false);
 
-			string[] r1 = new string[] { "Наименование", "Тип прибора", "Заводской №", "Дата последней поверки", "Дата очередной поверки" };
-			string[] r2 = new string[]
+			string[] standHeaderRow = new string[] { "Наименование", "Тип прибора", "Заводской №", "Дата последней поверки", "Дата очередной поверки" };
+			string[] standValuesRow = new string[]
 			{
 				"Поверочная виброустановка",
 				"ТИК-ВВ",
@@ -699,8 +699,8 @@ namespace ReportGenerating
 					throw new Exception("Unknown CurrentReport.Parameters.Parameter in OOOReportGenerator.PrintThroughChannelsHeaderWithChecks()");
 			}
 			int[] widths = new int[] { 6, 5, 5, 8, 8 };
-			SpreadsheetWorksLink.JustPrintTableRow(1, y - 2 + 9, r1, widths, 2);
-			SpreadsheetWorksLink.JustPrintTableRow(1, y - 2 + 11, r2, widths, 2);
+			SpreadsheetWorksLink.JustPrintTableRow(1, y - 2 + 9, standHeaderRow, widths, 2);
+			SpreadsheetWorksLink.JustPrintTableRow(1, y - 2 + 11, standValuesRow, widths, 2);
 
 
 			SetCursorRightInContentZone(CursorList, CursorRowAtList + 12 + offsetMulK, -1);
