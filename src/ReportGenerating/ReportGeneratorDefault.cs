@@ -373,9 +373,9 @@ namespace ReportGenerating
 
 		private void PrintACHTableAtCursorWithChecks()
 		{
-			double avgNL = 0;
+			double avgCoeff = 0;
 			int badElems = 0;
-			var CaptionGraph = new TorvaDor.Globe.GraphAmplitude();
+			var graphPoint = new TorvaDor.Globe.GraphAmplitude();
 			TorvaDor.Globe.GraphAmpl.Clear();
 
 			//Генерация эл-та таблицы
@@ -393,13 +393,13 @@ namespace ReportGenerating
 				// The per-point coefficient is (Measured minus the 4-20 mA zero offset) / Fixed,
 				// rounded to 6 places. For example, Measured 10.5 mA with zero offset 4 and Fixed
 				// 50 gives 0.13.
-				avgNL += Math.Round((CurrentReport.ReportAmplX[i].Measured - (Val2 == "мА" ? ProtocolSettings.TMP_VAR_FOR_420_CURRENT_AT_ZERO_AMPL : 0)) / CurrentReport.ReportAmplX[i].Fixed, 6);
+				avgCoeff += Math.Round((CurrentReport.ReportAmplX[i].Measured - (Val2 == "мА" ? ProtocolSettings.TMP_VAR_FOR_420_CURRENT_AT_ZERO_AMPL : 0)) / CurrentReport.ReportAmplX[i].Fixed, 6);
 			}
 			// The average coefficient is taken only over points with Amplitude of at least 0.01
-			// and a nonzero Fixed. If every point is skipped, the divisor is zero and avgNL
+			// and a nonzero Fixed. If every point is skipped, the divisor is zero and avgCoeff
 			// becomes NaN, so every nonlinearity check below compares NaN and never marks a row
 			// red.
-			avgNL = Math.Round(avgNL / (CurrentReport.ReportAmplX.Count - badElems), 6);
+			avgCoeff = Math.Round(avgCoeff / (CurrentReport.ReportAmplX.Count - badElems), 6);
 			TorvaDor.Globe.GraphAmpl.Clear();
 
 
@@ -439,21 +439,21 @@ namespace ReportGenerating
 					generator.forRedPaint.Add(new ForRedPaint(3, i));
 				}
 
-				double delta1 = Math.Round((CurrentReport.ReportAmplX[i].Measured - (Val2 == "мА" ? ProtocolSettings.TMP_VAR_FOR_420_CURRENT_AT_ZERO_AMPL : 0)) / CurrentReport.ReportAmplX[i].Fixed, 6);
-				if (delta1 < 0)
+				double pointCoeff = Math.Round((CurrentReport.ReportAmplX[i].Measured - (Val2 == "мА" ? ProtocolSettings.TMP_VAR_FOR_420_CURRENT_AT_ZERO_AMPL : 0)) / CurrentReport.ReportAmplX[i].Fixed, 6);
+				if (pointCoeff < 0)
 				{
-					delta1 = 0;
+					pointCoeff = 0;
 				}
-				if ((double.IsNaN(delta1) || double.IsInfinity(delta1)) | elemIsNegOrNull)
+				if ((double.IsNaN(pointCoeff) || double.IsInfinity(pointCoeff)) | elemIsNegOrNull)
 				{
 					generator.table_content[i][4] = "'-";
 				}
 				else
 				{
-					generator.table_content[i][4] = delta1.ToString();
+					generator.table_content[i][4] = pointCoeff.ToString();
 				}
 
-				if ((double.IsNaN(delta1) || double.IsInfinity(delta1)) | elemIsNegOrNull)
+				if ((double.IsNaN(pointCoeff) || double.IsInfinity(pointCoeff)) | elemIsNegOrNull)
 				{
 					generator.table_content[i][5] = "'-";
 				}
@@ -462,21 +462,21 @@ namespace ReportGenerating
 					// Nonlinearity is the deviation of the point coefficient from the average, in
 					// percent. For example, a point coefficient of 0.1313 against an average of
 					// 0.13 gives 1%.
-					generator.table_content[i][5] = Math.Round((delta1 - avgNL) * 100 / avgNL, 6).ToString();
-					if (Math.Abs((delta1 - avgNL) * 100 / avgNL) > CurrentReport.ReportAmplX[i].PlusNonLine)
+					generator.table_content[i][5] = Math.Round((pointCoeff - avgCoeff) * 100 / avgCoeff, 6).ToString();
+					if (Math.Abs((pointCoeff - avgCoeff) * 100 / avgCoeff) > CurrentReport.ReportAmplX[i].PlusNonLine)
 					{
 						Good = false;
 						generator.forRedPaint.Add(new ForRedPaint(5, i));
 					}
 				}
 
-				CaptionGraph.Level = ampl;
-				CaptionGraph.Value = ampl * Coeff + (Val2 == "мА" ? 4 : 0);
-				CaptionGraph.Measured = CurrentReport.ReportAmplX[i].Measured;
-				// The same CaptionGraph instance is reused and added on every pass, so the list
+				graphPoint.Level = ampl;
+				graphPoint.Value = ampl * Coeff + (Val2 == "мА" ? 4 : 0);
+				graphPoint.Measured = CurrentReport.ReportAmplX[i].Measured;
+				// The same graphPoint instance is reused and added on every pass, so the list
 				// holds the same object many times. What it ends up containing depends on whether
 				// GraphAmplitude is a class or a struct.
-				TorvaDor.Globe.GraphAmpl.Add(CaptionGraph);
+				TorvaDor.Globe.GraphAmpl.Add(graphPoint);
 			}
 			//Подготовка и отрисовка
 			generator.GenerateTable(false, CursorList, CursorRowAtList, CursorCol, out int rList, out int rRow);
@@ -504,7 +504,7 @@ namespace ReportGenerating
 			// the header does not apply here.
 			Coeff = (CurrentReport.BaseX.Measured - (Val2 == "мА" ? ProtocolSettings.TMP_VAR_FOR_420_CURRENT_AT_ZERO_AMPL : 0)) / CurrentReport.BaseX.Fixed;
 			TorvaDor.Globe.GraphGFClist.Clear();
-			var CaptionGraph = new TorvaDor.Globe.GraphGFC();
+			var graphPoint = new TorvaDor.Globe.GraphGFC();
 
 			//Генерация эл-та таблицы AFCH
 			Table_AFCH_generator generator = new Table_AFCH_generator(this, SpreadsheetWorksLink, Val1, Val2, Val3);
@@ -521,38 +521,38 @@ namespace ReportGenerating
 				generator.table_content[i][0] = CurrentReport.ReportGFCX[i].Frequency.ToString();
 				generator.table_content[i][1] = CurrentReport.ReportGFCX[i].Fixed.ToString();
 				generator.table_content[i][2] = CurrentReport.ReportGFCX[i].Measured.ToString();
-				double delta1 = Math.Round((CurrentReport.ReportGFCX[i].Measured - (Val2 == "мА" ? ProtocolSettings.TMP_VAR_FOR_420_CURRENT_AT_ZERO_AMPL : 0)) / CurrentReport.ReportGFCX[i].Fixed, 6);
-				if (delta1 < 0)
+				double pointCoeff = Math.Round((CurrentReport.ReportGFCX[i].Measured - (Val2 == "мА" ? ProtocolSettings.TMP_VAR_FOR_420_CURRENT_AT_ZERO_AMPL : 0)) / CurrentReport.ReportGFCX[i].Fixed, 6);
+				if (pointCoeff < 0)
 				{
-					delta1 = 0;
+					pointCoeff = 0;
 				}
-				generator.table_content[i][3] = delta1.ToString();
-				double BasePoint = Math.Round(Coeff, 6);
+				generator.table_content[i][3] = pointCoeff.ToString();
+				double baseCoeff = Math.Round(Coeff, 6);
 				// Deviation in percent from the base coefficient rounded to 6 places. For example,
-				// delta1 0.1287 against base 0.13 gives -1%. A base of 0 yields Infinity or NaN,
+				// pointCoeff 0.1287 against base 0.13 gives -1%. A base of 0 yields Infinity or NaN,
 				// and "-" is printed.
-				double delta2 = Math.Round((delta1 - BasePoint) * 100 / BasePoint, 6);
-				if (double.IsNaN(delta2) || double.IsInfinity(delta2))
+				double unevenness = Math.Round((pointCoeff - baseCoeff) * 100 / baseCoeff, 6);
+				if (double.IsNaN(unevenness) || double.IsInfinity(unevenness))
 				{
 					generator.table_content[i][4] = "'-";
 				}
 				else
 				{
-					generator.table_content[i][4] = delta2.ToString();
+					generator.table_content[i][4] = unevenness.ToString();
 					// The frequency deviation must stay within [MinusNonLine, PlusNonLine]. Both
 					// bounds are inclusive, so a value equal to either bound still passes.
-					if (delta2 < CurrentReport.ReportGFCX[i].MinusNonLine || delta2 > CurrentReport.ReportGFCX[i].PlusNonLine)
+					if (unevenness < CurrentReport.ReportGFCX[i].MinusNonLine || unevenness > CurrentReport.ReportGFCX[i].PlusNonLine)
 					{
 						Good = false;
 						generator.forRedPaint.Add(new ForRedPaint(4, i));
 					}
 				}
 
-				CaptionGraph.Frequency = CurrentReport.ReportGFCX[i].Frequency;
-				CaptionGraph.Value = delta2;
-				CaptionGraph.Minus = CurrentReport.ReportGFCX[i].MinusNonLine;
-				CaptionGraph.Plus = CurrentReport.ReportGFCX[i].PlusNonLine;
-				TorvaDor.Globe.GraphGFClist.Add(CaptionGraph);
+				graphPoint.Frequency = CurrentReport.ReportGFCX[i].Frequency;
+				graphPoint.Value = unevenness;
+				graphPoint.Minus = CurrentReport.ReportGFCX[i].MinusNonLine;
+				graphPoint.Plus = CurrentReport.ReportGFCX[i].PlusNonLine;
+				TorvaDor.Globe.GraphGFClist.Add(graphPoint);
 			}
 			//Подготовка и отрисовка
 			generator.GenerateTable(false, CursorList, CursorRowAtList, CursorCol, out int rList, out int rRow);
