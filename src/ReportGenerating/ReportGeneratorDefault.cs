@@ -741,8 +741,8 @@ namespace ReportGenerating
 			// units column is at 9 + 21 = 30.
 			int unitsCol = 9 + valuesWidth;
 			List<ForRedPaint> forRedPaint = new List<ForRedPaint>();
-			string[] array = new string[resCount];
-			string[] array2 = new string[resCount];
+			string[] rowValues = new string[resCount];
+			string[] numberFormats = new string[resCount];
 
 			SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText(9, y + 4 - 1, unitsCol - 1, y + 5 - 1, "Контрольные значения " + Val2 + ", " + Val3);
 			SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText(unitsCol, y + 4 - 1, unitsCol + 2, y + 5 - 1, "");
@@ -760,23 +760,23 @@ namespace ReportGenerating
 				{
 					if (CurrentCHReport.Ampls[i][j].Amplitude < 0.01)
 					{
-						array[j] = "0";
-						array2[j] = "0,00";
+						rowValues[j] = "0";
+						numberFormats[j] = "0,00";
 					}
 					else
 					{
-						array[j] = CurrentCHReport.Ampls[i][j].Fixed.ToString();
-						array2[j] = "0,00";
+						rowValues[j] = CurrentCHReport.Ampls[i][j].Fixed.ToString();
+						numberFormats[j] = "0,00";
 					}
 				}
-				SpreadsheetWorksLink.JustPrintTableRowWithNumberFormats(9, x - 1, array, widths, sourceRows, array2);
+				SpreadsheetWorksLink.JustPrintTableRowWithNumberFormats(9, x - 1, rowValues, widths, sourceRows, numberFormats);
 
 				//Измеренные значения
 				forRedPaint = new List<ForRedPaint>();
 				for (int j = 0; j < resCount; j++)
 				{
-					array[j] = CurrentCHReport.Ampls[i][j].ForReport.ToString();
-					array2[j] = "0,00";
+					rowValues[j] = CurrentCHReport.Ampls[i][j].ForReport.ToString();
+					numberFormats[j] = "0,00";
 					// Measured-value cells turn red only for zero-level points whose absolute
 					// reading exceeds the absolute Tolerance.
 					if (CurrentCHReport.Ampls[i][j].Amplitude < 0.01 && Math.Abs(CurrentCHReport.Ampls[i][j].ForReport) > CurrentCHReport.Ampls[i][j].Tolerance)
@@ -788,7 +788,7 @@ namespace ReportGenerating
 						CurrentCHReport.PassedGFCs[i] = 1;
 					}
 				}
-				SpreadsheetWorksLink.JustPrintTableRowWithNumberFormatsAndRedPaint(9, x + 1 - 1, array, widths, sourceRows, array2, ForRedPaint.ListOfXY_to2dBoolArray(forRedPaint, 1, resCount)[0]);
+				SpreadsheetWorksLink.JustPrintTableRowWithNumberFormatsAndRedPaint(9, x + 1 - 1, rowValues, widths, sourceRows, numberFormats, ForRedPaint.ListOfXY_to2dBoolArray(forRedPaint, 1, resCount)[0]);
 
 				//Относительная погрешность
 				forRedPaint = new List<ForRedPaint>();
@@ -796,16 +796,16 @@ namespace ReportGenerating
 				{
 					if (CurrentCHReport.Ampls[i][j].Amplitude < 0.01)
 					{
-						array[j] = "'-";
-						array2[j] = "0,0";
+						rowValues[j] = "'-";
+						numberFormats[j] = "0,0";
 					}
 					else
 					{
 						// The relative error is (ForReport minus Fixed) / Fixed in percent. For
 						// example, 10.2 against 10 gives 2%.
 						double delta = (CurrentCHReport.Ampls[i][j].ForReport - CurrentCHReport.Ampls[i][j].Fixed) * 100 / CurrentCHReport.Ampls[i][j].Fixed;
-						array[j] = delta.ToString();
-						array2[j] = "0,0";
+						rowValues[j] = delta.ToString();
+						numberFormats[j] = "0,0";
 						if (Math.Abs(delta) > CurrentCHReport.Ampls[i][j].Tolerance)
 						{
 							forRedPaint.Add(new ForRedPaint(j, i));
@@ -815,7 +815,7 @@ namespace ReportGenerating
 				}
 				// The mask is built as a grid of channels by points, and only this channel's row
 				// of it is used.
-				SpreadsheetWorksLink.JustPrintTableRowWithNumberFormatsAndRedPaint(9, x + 2 - 1, array, widths, sourceRows, array2, ForRedPaint.ListOfXY_to2dBoolArray(forRedPaint, CurrentCHReport.Ampls.Length, resCount)[i]);
+				SpreadsheetWorksLink.JustPrintTableRowWithNumberFormatsAndRedPaint(9, x + 2 - 1, rowValues, widths, sourceRows, numberFormats, ForRedPaint.ListOfXY_to2dBoolArray(forRedPaint, CurrentCHReport.Ampls.Length, resCount)[i]);
 
 				//Единицы измерения
 				SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText(unitsCol, x - 1, unitsCol + 2, x + 1 - 1, Val3);
@@ -824,21 +824,21 @@ namespace ReportGenerating
 			}
 			y = x; sourceRows = 3;
 			SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("B", y, "I", y + 2, "Максимальное допустимое отклонение");
-			array = new string[resCount]; array2 = new string[resCount];
+			rowValues = new string[resCount]; numberFormats = new string[resCount];
 			for (int i = 0; i < resCount; i++)
 			{
 				if (CurrentCHReport.Ampls[0][i].Amplitude < 0.01)
 				{
-					array[i] = CurrentCHReport.Ampls[0][i].Tolerance.ToString() + " " + Val3;
-					array2[i] = "0,00";
+					rowValues[i] = CurrentCHReport.Ampls[0][i].Tolerance.ToString() + " " + Val3;
+					numberFormats[i] = "0,00";
 				}
 				else
 				{
-					array[i] = "±" + CurrentCHReport.Ampls[0][i].Tolerance.ToString() + "%";
-					array2[i] = "0,0";
+					rowValues[i] = "±" + CurrentCHReport.Ampls[0][i].Tolerance.ToString() + "%";
+					numberFormats[i] = "0,0";
 				}
 			}
-			SpreadsheetWorksLink.JustPrintTableRowWithNumberFormats(9, y - 1, array, widths, sourceRows, array2);
+			SpreadsheetWorksLink.JustPrintTableRowWithNumberFormats(9, y - 1, rowValues, widths, sourceRows, numberFormats);
 			SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText(unitsCol, y - 1, unitsCol + 2, y + 2 - 1, "");
 		}
 
@@ -876,35 +876,35 @@ namespace ReportGenerating
 			{
 				widths[i] = 2;
 			}
-			string[] array = new string[resCount];
-			string[] array2 = new string[resCount];
+			string[] rowValues = new string[resCount];
+			string[] numberFormats = new string[resCount];
 
 			for (int i = 0; i < resCount; i++)
 			{
-				array[i] = CurrentCHReport.GFCs[0][i].Frequency.ToString();
-				array2[i] = "0";
+				rowValues[i] = CurrentCHReport.GFCs[0][i].Frequency.ToString();
+				numberFormats[i] = "0";
 			}
 
 			SpreadsheetWorksLink.JustPrintTableRowWithNumberFormats(13,
 				y + 4 - 1,
-				array,		// значение
+				rowValues,		// значение
 				widths,
 				sourceRows, // высота ячейки
-				array2
+				numberFormats
 				);
 
 
 			double MidAmpl = CurrentCHReport.BaseX[0].Amplitude;
 			SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("B", y + 5, "M", y + 5, "Амплитуда, " + Val3);
 
-			array = new string[resCount]; array2 = new string[resCount];
+			rowValues = new string[resCount]; numberFormats = new string[resCount];
 			for (int i = 0; i < resCount; i++)
 			{
-				array[i] = CurrentCHReport.GFCs[0][i].Amplitude.ToString();
-				array2[i] = "0,0";
+				rowValues[i] = CurrentCHReport.GFCs[0][i].Amplitude.ToString();
+				numberFormats[i] = "0,0";
 			}
 
-			SpreadsheetWorksLink.JustPrintTableRowWithNumberFormats(13, y + 5 - 1, array, widths, sourceRows, array2);
+			SpreadsheetWorksLink.JustPrintTableRowWithNumberFormats(13, y + 5 - 1, rowValues, widths, sourceRows, numberFormats);
 
 			for (int i = 0; i < resCount; i++)
 			{
@@ -913,13 +913,13 @@ namespace ReportGenerating
 				CurrentCHReport.Multiply[i] = MidAmpl / CurrentCHReport.GFCs[0][i].Amplitude;
 			}
 			SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("B", y + 6, "M", y + 6, "Коэффициент умножения");
-			array = new string[resCount]; array2 = new string[resCount];
+			rowValues = new string[resCount]; numberFormats = new string[resCount];
 			for (int i = 0; i < resCount; i++)
 			{
-				array[i] = CurrentCHReport.Multiply[i].ToString();
-				array2[i] = "0,0";
+				rowValues[i] = CurrentCHReport.Multiply[i].ToString();
+				numberFormats[i] = "0,0";
 			}
-			SpreadsheetWorksLink.JustPrintTableRowWithNumberFormats(13, y + 6 - 1, array, widths, sourceRows, array2);
+			SpreadsheetWorksLink.JustPrintTableRowWithNumberFormats(13, y + 6 - 1, rowValues, widths, sourceRows, numberFormats);
 
 			int y_T0 = y + 7;
 			for (int i = 0; i < ChannelsCount; i++)
@@ -929,15 +929,15 @@ namespace ReportGenerating
 				SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("H", y_T0 + 1, "M", y_T0 + 1, "δ, %");
 				double ReferenceAmpl = CurrentCHReport.BaseX[i].ForReport;
 
-				array = new string[resCount]; array2 = new string[resCount];
+				rowValues = new string[resCount]; numberFormats = new string[resCount];
 				for (int j = 0; j < resCount; j++)
 				{
-					array[j] = CurrentCHReport.GFCs[i][j].ForReport.ToString();
-					array2[j] = "0,0";
+					rowValues[j] = CurrentCHReport.GFCs[i][j].ForReport.ToString();
+					numberFormats[j] = "0,0";
 				}
-				SpreadsheetWorksLink.JustPrintTableRowWithNumberFormats(13, y_T0 - 1, array, widths, sourceRows, array2);
+				SpreadsheetWorksLink.JustPrintTableRowWithNumberFormats(13, y_T0 - 1, rowValues, widths, sourceRows, numberFormats);
 
-				array = new string[resCount]; array2 = new string[resCount];
+				rowValues = new string[resCount]; numberFormats = new string[resCount];
 				var forredpaint_list = new List<ForRedPaint>();
 				for (int j = 0; j < resCount; j++)
 				{
@@ -946,13 +946,13 @@ namespace ReportGenerating
 					double delta = 100 * ((CurrentCHReport.GFCs[i][j].ForReport * CurrentCHReport.Multiply[j]) - ReferenceAmpl) / ReferenceAmpl;
 					if (double.IsNaN(delta) || double.IsInfinity(delta) || ReferenceAmpl == 0)
 					{
-						array[j] = "'-";
+						rowValues[j] = "'-";
 					}
 					else
 					{
-						array[j] = delta.ToString();
+						rowValues[j] = delta.ToString();
 					}
-					array2[j] = "0,0";
+					numberFormats[j] = "0,0";
 
 					// Here the limits are exclusive, unlike the standard protocol: a value equal
 					// to either bound, or NaN, is marked as failed.
@@ -962,7 +962,7 @@ namespace ReportGenerating
 						CurrentCHReport.PassedAmpls[i] = 1;
 					}
 				}
-				SpreadsheetWorksLink.JustPrintTableRowWithNumberFormatsAndRedPaint(13, y_T0 + 1 - 1, array, widths, sourceRows, array2, ForRedPaint.ListOfXY_to2dBoolArray(forredpaint_list, CurrentCHReport.GFCs.Length, resCount)[i]);
+				SpreadsheetWorksLink.JustPrintTableRowWithNumberFormatsAndRedPaint(13, y_T0 + 1 - 1, rowValues, widths, sourceRows, numberFormats, ForRedPaint.ListOfXY_to2dBoolArray(forredpaint_list, CurrentCHReport.GFCs.Length, resCount)[i]);
 				y_T0 += 2;
 			}
 
@@ -982,12 +982,12 @@ namespace ReportGenerating
 					plusOrMinus[i] = "";
 				}
 			}
-			array = new string[resCount];
+			rowValues = new string[resCount];
 			for (int i = 0; i < resCount; i++)
 			{
-				array[i] = plusOrMinus[i] + CurrentCHReport.GFCs[0][i].MinusNonLine.ToString();
+				rowValues[i] = plusOrMinus[i] + CurrentCHReport.GFCs[0][i].MinusNonLine.ToString();
 			}
-			SpreadsheetWorksLink.JustPrintTableRow(13, y - 1, array, widths, sourceRows);
+			SpreadsheetWorksLink.JustPrintTableRow(13, y - 1, rowValues, widths, sourceRows);
 
 			for (int i = 0; i < resCount; i++)
 			{
@@ -1000,12 +1000,12 @@ namespace ReportGenerating
 					plusOrMinus[i] = "";
 				}
 			}
-			array = new string[resCount];
+			rowValues = new string[resCount];
 			for (int i = 0; i < resCount; i++)
 			{
-				array[i] = plusOrMinus[i] + CurrentCHReport.GFCs[0][i].PlusNonLine.ToString();
+				rowValues[i] = plusOrMinus[i] + CurrentCHReport.GFCs[0][i].PlusNonLine.ToString();
 			}
-			SpreadsheetWorksLink.JustPrintTableRow(13, y + 1 - 1, array, widths, sourceRows);
+			SpreadsheetWorksLink.JustPrintTableRow(13, y + 1 - 1, rowValues, widths, sourceRows);
 
 
 			SpreadsheetWorksLink.SetDefaultFontHeight(10);
@@ -1035,21 +1035,21 @@ namespace ReportGenerating
 			int sourceRows = 2;
 			int col = 8;
 			int[] widths = new int[4] { col, col, col, col };
-			string[] array = new string[4] { "№ канала", "Соответствие", "№ канала", "Соответствие" };
+			string[] rowValues = new string[4] { "№ канала", "Соответствие", "№ канала", "Соответствие" };
 
 
 
 			int h = (int)Math.Ceiling(ChannelsCount / 2f);
 
-			SpreadsheetWorksLink.JustPrintTableRow(1, y + 2 - 1, array, widths, sourceRows);
+			SpreadsheetWorksLink.JustPrintTableRow(1, y + 2 - 1, rowValues, widths, sourceRows);
 
 
 
 			y += 4;
-			array = new string[4] { "", "", "", "" };
+			rowValues = new string[4] { "", "", "", "" };
 			for (int i = 0; i < h; i++)
 			{
-				SpreadsheetWorksLink.JustPrintTableRow(1, y - 1 + i * sourceRows, array, widths, sourceRows);
+				SpreadsheetWorksLink.JustPrintTableRow(1, y - 1 + i * sourceRows, rowValues, widths, sourceRows);
 			}
 
 			for (int i = 0; i < ChannelsCount; i++)
