@@ -894,7 +894,7 @@ namespace ReportGenerating
 				);
 
 
-			double MidAmpl = CurrentCHReport.BaseX[0].Amplitude;
+			double baseAmpl = CurrentCHReport.BaseX[0].Amplitude;
 			SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("B", y + 5, "M", y + 5, "Амплитуда, " + Val3);
 
 			rowValues = new string[resCount]; numberFormats = new string[resCount];
@@ -910,7 +910,7 @@ namespace ReportGenerating
 			{
 				// The multiply factor scales each frequency point up to the base amplitude. For
 				// example, a base of 10 and a point amplitude of 5 give 2.
-				CurrentCHReport.Multiply[i] = MidAmpl / CurrentCHReport.GFCs[0][i].Amplitude;
+				CurrentCHReport.Multiply[i] = baseAmpl / CurrentCHReport.GFCs[0][i].Amplitude;
 			}
 			SpreadsheetWorksLink.JustMergeIntervalAsTableCellAndSetText("B", y + 6, "M", y + 6, "Коэффициент умножения");
 			rowValues = new string[resCount]; numberFormats = new string[resCount];
@@ -1009,8 +1009,8 @@ namespace ReportGenerating
 
 
 			SpreadsheetWorksLink.SetDefaultFontHeight(10);
-			RowNumberToListNumberAndRowNumber(y + 2, out int r_l, out int r_r);
-			SetCursorRightInContentZone(r_l, r_r, -1);
+			RowNumberToListNumberAndRowNumber(y + 2, out int rList, out int rRow);
+			SetCursorRightInContentZone(rList, rRow, -1);
 			SetCursorRightInContentZoneWithoutStartIncr(CursorList, CursorRowAtList + 1, -1);
 		}
 
@@ -1033,13 +1033,13 @@ namespace ReportGenerating
 			}
 
 			int sourceRows = 2;
-			int col = 8;
-			int[] widths = new int[4] { col, col, col, col };
+			int colWidth = 8;
+			int[] widths = new int[4] { colWidth, colWidth, colWidth, colWidth };
 			string[] rowValues = new string[4] { "№ канала", "Соответствие", "№ канала", "Соответствие" };
 
 
 
-			int h = (int)Math.Ceiling(ChannelsCount / 2f);
+			int tableRowsCount = (int)Math.Ceiling(ChannelsCount / 2f);
 
 			SpreadsheetWorksLink.JustPrintTableRow(1, y + 2 - 1, rowValues, widths, sourceRows);
 
@@ -1047,7 +1047,7 @@ namespace ReportGenerating
 
 			y += 4;
 			rowValues = new string[4] { "", "", "", "" };
-			for (int i = 0; i < h; i++)
+			for (int i = 0; i < tableRowsCount; i++)
 			{
 				SpreadsheetWorksLink.JustPrintTableRow(1, y - 1 + i * sourceRows, rowValues, widths, sourceRows);
 			}
@@ -1082,8 +1082,8 @@ namespace ReportGenerating
 			}
 			// For an odd count, (ChannelsCount / 2) * 2 leaves out the last row pair, so the
 			// cursor can land inside the last channel row.
-			RowNumberToListNumberAndRowNumber(y + (ChannelsCount / 2) * 2 + 2, out int nc, out int nr);
-			SetCursorRightInContentZone(nc, nr, -1);
+			RowNumberToListNumberAndRowNumber(y + (ChannelsCount / 2) * 2 + 2, out int rList, out int rRow);
+			SetCursorRightInContentZone(rList, rRow, -1);
 			SetCursorRightInContentZoneWithoutStartIncr(CursorList, CursorRowAtList + 1, -1);
 		}
 
