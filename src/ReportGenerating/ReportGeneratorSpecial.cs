@@ -151,7 +151,7 @@ namespace ReportGenerating
             // This is a shared global list that the graph renderer reads, so it is cleared per
             // channel and must be refilled before PrintChannelGraphAtCursorWithChecks runs.
             Globe.GraphGFClist.Clear();
-            int outCursorX, outCursorY;
+            int reachedList, reachedRow;
             for (int i = 0; i < currentReport.ReportGFCX.Count; i++)
             {
                 table_generator.table_content[i] = new string[table_generator.header_content.Length];
@@ -187,13 +187,13 @@ namespace ReportGenerating
                 Globe.GraphGFClist.Add(point);
             }
 
-            table_generator.GenerateTable(false, CursorList, CursorRowAtList, CursorCol, out outCursorX, out outCursorY);
+            table_generator.GenerateTable(false, CursorList, CursorRowAtList, CursorCol, out reachedList, out reachedRow);
             // Row offsets assume that data rows start right after header_height rows. This holds
             // only while the table does not break across sheets.
             SpreadsheetWorksLink.JustSetRangeTextStyle("E", curRow_table + basePointMeasureIndex, "E", curRow_table + basePointMeasureIndex, false, 0);
             SpreadsheetWorksLink.JustSetRangeTextStyle("F", curRow_table + maxIndex, "F", curRow_table + maxIndex, false, 0);
 
-            SetCursorRightInContentZone(outCursorX, outCursorY, -1);
+            SetCursorRightInContentZone(reachedList, reachedRow, -1);
             SetCursorRightInContentZoneWithoutStartIncr(CursorList, CursorRowAtList + 1, -1);
             return ok;
         }
@@ -298,12 +298,12 @@ namespace ReportGenerating
                 }
             }
 
-            int outCursorX, outCursorY;
-            table_generator.GenerateTable(false, CursorList, CursorRowAtList, CursorCol, out outCursorX, out outCursorY);
+            int reachedList, reachedRow;
+            table_generator.GenerateTable(false, CursorList, CursorRowAtList, CursorCol, out reachedList, out reachedRow);
             SpreadsheetWorksLink.JustSetRangeTextStyle("D", curRow_table + basePointMeasureIndex, "D", curRow_table + basePointMeasureIndex, false, 0);
             SpreadsheetWorksLink.JustSetRangeTextStyle("E", curRow_table + maxIndex, "E", curRow_table + maxIndex, false, 0);
             SpreadsheetWorksLink.JustSetRangeTextStyle("A", curRow_table, "A", curRow_table + commonReport.ReportGFCX.Count - 1, false, 0, -1f, false, true);
-            SetCursorRightInContentZone(outCursorX, outCursorY, -1);
+            SetCursorRightInContentZone(reachedList, reachedRow, -1);
 
             //Подсчет результатов
             RowNumberFromListNumberAndRowNumber(CursorList, CursorRowAtList, out rowNumberAtSheet);
