@@ -39,29 +39,29 @@ namespace ReportGenerating
 
 			// Rows that fit on the first page, counted from the start offset; later pages start at
 			// next_lists_start_row.
-			int rowsInOneList_1 = (content_last_row - start_row - header_height + 1) / content_row_height;
-			int rowsInOneList_2 = (content_last_row - next_lists_start_row - header_height + 1) / content_row_height;
+			int rowsInFirstList = (content_last_row - start_row - header_height + 1) / content_row_height;
+			int rowsInNextList = (content_last_row - next_lists_start_row - header_height + 1) / content_row_height;
 			int surplus_rows;
 			int currentListNumber = this.start_list;
 			int currentRowIndexAtGlobalTable = 0;
-			int lists_2;
+			int fullNextLists;
 
 			int rowCount = printSampleContent ? sampleContentLength : table_content.Length;
 
 
 			// All rows fit on the first page, so that page prints exactly rowCount rows.
-			if (rowCount <= rowsInOneList_1)
+			if (rowCount <= rowsInFirstList)
 			{
-				lists_2 = 0;
+				fullNextLists = 0;
 				surplus_rows = 0;
-				rowsInOneList_1 = rowCount;
+				rowsInFirstList = rowCount;
 			}
 			else
 			{
 				// Example: 50 rows, 20 on the first page, 12 on later pages gives 2 full pages and
 				// 6 remaining rows.
-				lists_2 = (rowCount - rowsInOneList_1) / rowsInOneList_2;
-				surplus_rows = (rowCount - rowsInOneList_1) % rowsInOneList_2;
+				fullNextLists = (rowCount - rowsInFirstList) / rowsInNextList;
+				surplus_rows = (rowCount - rowsInFirstList) % rowsInNextList;
 			}
 
 			// Red marks are turned into a row-by-column bool grid; every mark must lie within
@@ -69,17 +69,17 @@ namespace ReportGenerating
 			forRedPaintBinMatrix = ForRedPaint.ListOfXY_to2dBoolArray(forRedPaint, rowCount, header_content.Length);
 
 			//first list
-			PrintTableWithContentRange(currentListNumber, start_row, currentRowIndexAtGlobalTable, rowsInOneList_1, printSampleContent);
-			currentRowIndexAtGlobalTable += rowsInOneList_1;
+			PrintTableWithContentRange(currentListNumber, start_row, currentRowIndexAtGlobalTable, rowsInFirstList, printSampleContent);
+			currentRowIndexAtGlobalTable += rowsInFirstList;
 
 			//othere lists
-			if (lists_2 > 0)
+			if (fullNextLists > 0)
 			{
-				for (int list_2 = 0; list_2 < lists_2; list_2++)
+				for (int nextList = 0; nextList < fullNextLists; nextList++)
 				{
 					currentListNumber++;
-					PrintTableWithContentRange(currentListNumber, next_lists_start_row, currentRowIndexAtGlobalTable, rowsInOneList_2, printSampleContent);
-					currentRowIndexAtGlobalTable += rowsInOneList_2;
+					PrintTableWithContentRange(currentListNumber, next_lists_start_row, currentRowIndexAtGlobalTable, rowsInNextList, printSampleContent);
+					currentRowIndexAtGlobalTable += rowsInNextList;
 					ProcessPendingUiEvents();
 				}
 			}
@@ -94,13 +94,13 @@ namespace ReportGenerating
 			reachedList = currentListNumber;
 			// The returned row is just below the last table row on the last page used; with no
 			// remainder that page is a full later page.
-			if (lists_2 > 0 || surplus_rows > 0)
+			if (fullNextLists > 0 || surplus_rows > 0)
 			{
-				reachedRowIndexAtList = next_lists_start_row + header_height + (surplus_rows > 0 ? surplus_rows : rowsInOneList_2) * content_row_height;
+				reachedRowIndexAtList = next_lists_start_row + header_height + (surplus_rows > 0 ? surplus_rows : rowsInNextList) * content_row_height;
 			}
 			else
 			{
-				reachedRowIndexAtList = start_row + header_height + rowsInOneList_1 * content_row_height;
+				reachedRowIndexAtList = start_row + header_height + rowsInFirstList * content_row_height;
 			}
 
 			// Marks are used up by this call, so each table starts with an empty mark list.
