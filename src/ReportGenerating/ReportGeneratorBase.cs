@@ -300,11 +300,11 @@ namespace ReportGenerating
 		protected void PasteHeaderImage(string fullFilePath, int currentListNumber, bool enableCorrection)
 		{
 			int listStartRowNumber = ListNumberToStartRowNumberOfList(currentListNumber);
-			int imgColStartA = SumColWidthsMmMul100(0, ReportGeneratorBase.HeaderImageFirstColIndex);
+			int imgColStartMmMul100 = SumColWidthsMmMul100(0, ReportGeneratorBase.HeaderImageFirstColIndex);
 			// Header image area spans columns X to AG inclusive, hence the +1 for the exclusive
 			// end.
 			int imgRangeWidthMmMul100 = SumColWidthsMmMul100(ReportGeneratorBase.HeaderImageFirstColIndex, ReportGeneratorBase.HeaderImageLastColIndex + 1);
-			int imgColEndA = imgColStartA + imgRangeWidthMmMul100;
+			int imgColEndMmMul100 = imgColStartMmMul100 + imgRangeWidthMmMul100;
 			int imgRowOffsetMmMul100 = enableCorrection ? GetRowOffsetInMmMul100(currentListNumber, 0) : GetRowOffsetInMmMul100_NoCorr(currentListNumber, 0);
 			int imgRangeHeightMmMul100 = SumRowHeightsMmMul100(listStartRowNumber, listStartRowNumber + ReportGeneratorBase.HeaderRangeRowsCount);
 
@@ -313,7 +313,7 @@ namespace ReportGenerating
 
 			// Right-aligned: the image ends at the right edge of column AG, whatever width it
 			// gets.
-			SpreadsheetWorksLink.InsertImage(fullFilePath, (imgColEndA - dispWidth), imgRowOffsetMmMul100 + ReportGeneratorBase.HeaderImageVerticalOffsetMmMul100, dispWidth, dispHeight);
+			SpreadsheetWorksLink.InsertImage(fullFilePath, (imgColEndMmMul100 - dispWidth), imgRowOffsetMmMul100 + ReportGeneratorBase.HeaderImageVerticalOffsetMmMul100, dispWidth, dispHeight);
 		}
 
 		/// <summary>
