@@ -114,7 +114,7 @@ namespace ReportGenerating
 				// Graph images start one standard cell (5 mm) in from the left edge; width is 32
 				// cells, 160 mm.
 				ps.GraphsLeft = ProtocolSettings.StandardProtocolCellWidthMmMul100;
-				ps.GraphsWidth = 500 * 32;
+				ps.GraphsWidth = ProtocolSettings.StandardProtocolCellWidthMmMul100 * 32;
 				ps.GraphsHeight = 500 * 11 + 375;
 			}
 			else {
